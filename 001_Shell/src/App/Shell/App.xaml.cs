@@ -1,0 +1,136 @@
+using CommonServiceLocator;
+using Newtonsoft.Json;
+using SoldeNiaTools.Extras.IOC;
+using SoldeNiaTools.Helpers;
+using SoldeNiaTools.Settings;
+using SoldeNiaTools.Settings.Interfaces;
+using SoldeNiaTools.SubCUI.Helpers;
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Runtime.InteropServices;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Threading;
+
+namespace App.Shell
+{
+    /// <summary>
+    /// Interaction logic for App.xaml
+    /// </summary>
+    public sealed partial class MainApplication : System.Windows.Application
+    {
+        readonly DispatcherTimer updateTimer;
+        private static string primaryConfig;
+        private static string romVersion;
+
+        private static SoldeNiaTools.Enums.DeploymentEnvironments deploymentEnvironment = default;
+
+        /// <summary>
+        /// The constructor runs before OnStartup, so the crash handler and splash screen are active
+        /// before any saved details are read.
+        /// </summary>
+        public MainApplication()
+        {
+            AppDomain.CurrentDomain.UnhandledException += new UnhandledExceptionEventHandler(OnUnhandledException);
+
+            SplashScreenHelper.Show();
+
+
+            // The first refresh runs on a pool thread, so it overlaps startup rather than delaying
+            // the window.
+            Task.Run(() => { brz(); });
+
+
+            // A DispatcherTimer ticks on the UI thread, so later refreshes run there, unlike the
+            // first one.
+            updateTimer = new DispatcherTimer();
+			updateTimer.Interval = TimeSpan.FromHours(6);
+			// The timer is never started here, so this handler only fires if Start is called
+			// elsewhere.
+			updateTimer.Tick += (a, b) => { brz(); };
+
+            StartupUri = new Uri(ResourceStrings.agp(222101396), UriKind.Relative);
+        }
+
+        public static SoldeNiaTools.Enums.DeploymentEnvironments DeploymentEnvironment { get => deploymentEnvironment; private set => deploymentEnvironment = value; }
+
+        private static readonly string appTitle = ResourceStrings.agp(222101082);
+        private static string appKey = ResourceStrings.agp(222101036);
+
+        public static string GetPrimaryConfig() { return primaryConfig; }
+        public static void SetPrimaryConfig(string b) { primaryConfig = b; }
+
+        public static string RomVersion { get => romVersion; set => romVersion = value; }
+
+        public static string GetAppTitle()
+        {
+            return appTitle;
+        }
+
+        public static string AppKey { get => appKey; private set => appKey = value; }
+
+        /// <summary>
+        /// Defaults are set to empty first, so both values are non-null when the saved file is
+        /// absent.
+        /// </summary>
+        protected override void OnStartup(StartupEventArgs e)
+        {
+            DeploymentEnvironment = SoldeNiaTools.Helpers.Deploy.GetDeploymentEnvironment();
+            SetPrimaryConfig(string.Empty);
+            RomVersion = string.Empty;
+            if (System.IO.File.Exists(ResourceStrings.agp(222101042)))
+            {
+                // A file that exists but lacks either key throws KeyNotFoundException and stops
+                // startup.
+                var lcd = JsonConvert.DeserializeObject<Dictionary<string, string>>(System.IO.File.ReadAllText(ResourceStrings.agp(222101042)));
+                SetPrimaryConfig(lcd[ResourceStrings.agp(222101014)]);
+                RomVersion = lcd[ResourceStrings.agp(222101477)];
+            }
+            // The window is brought forward only after base startup has run.
+            base.OnStartup(e);
+            
+            BringToFront(System.Diagnostics.Process.GetCurrentProcess());
+        }
+
+        /// <summary>
+        /// Helper processes are ended on every normal exit, in this order.
+        /// </summary>
+        private void OnApplicationExit(object sender, ExitEventArgs e)
+        {
+            SystemCommandHelper.KillAllProcesses(ResourceStrings.agp(222101492), true);
+            SystemCommandHelper.KillAllProcesses(ResourceStrings.agp(222101450), true);
+        }
+
+        /// <summary>
+        /// This runs from the Startup event, so the settings service is registered before views
+        /// resolve it.
+        /// </summary>
+        private void OnApplicationStartup(object sender, StartupEventArgs e)
+        {
+            ServiceLocator.SetLocatorProvider(() => ServiceLocator.Current);
+            SubCXDoc settingsDocument = new SubCXDoc(ResourceStrings.agp(222101460), false);
+            // The factory always returns the one document created above, so every resolve shares
+            // it.
+            SimpleIoc.Default.Register<ISettingsService>(()=>settingsDocument);
+            
+        }
+
+        [DllImport("user32.dll")]
+        private static extern bool SetForegroundWindow(IntPtr hWnd);
+
+        private void BringToFront(Process process)
+        {
+            // A process without a main window yet has a zero handle, and the call has no effect.
+            SetForegroundWindow(process.MainWindowHandle);
+        }
+
+        /// <summary>
+        /// Crashes are written to the Windows event log under the given source name.
+        /// </summary>
+        private void OnUnhandledException(object sender, UnhandledExceptionEventArgs e)
+        {
+            EventLog.WriteEntry(ResourceStrings.agp(222101432), e.ExceptionObject.ToString(),EventLogEntryType.Error);
+        }
+    }
+}

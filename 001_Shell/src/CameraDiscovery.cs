@@ -1,0 +1,43 @@
+using SubCTools.Extras.Communicators;
+using SubCTools.Extras.Helpers;
+using System;
+using System.Net;
+using System.Net.Http;
+using System.Net.NetworkInformation;
+using System.Threading.Tasks;
+using SubCTools.SubCUI.Controls;
+
+public static partial class CameraDiscovery
+{
+    private static EventHandler readFinishedMessageReturned;
+
+    public static async void ForceReboot(IPAddress ip)
+    {
+        UpdateProgressDialog updateProgressDialog = new UpdateProgressDialog(UpdateClicked) { StatusText = "Rebooting" };
+        updateProgressDialog.Show();
+        await ReadFinishedMessage(updateProgressDialog, ip);
+    }
+
+    private static async Task ReadFinishedMessage(UpdateProgressDialog updateProgressDialog, IPAddress sender)
+    {
+        // Polling runs on a worker thread because each ADB shell call blocks.
+        await Task.Run(async () =>
+        {
+            int numTries = 0;
+            bool discoveredCamera = false;
+            // The loop makes at most three attempts and stops early on the first ready reply. Each
+            // attempt waits before it probes.
+            while (numTries < 3 && !discoveredCamera)
+            {
+                WaitBetweenAttempts();
+                // Only the first output line is compared. An empty result would throw at index 0.
+                if (ADB.Shell(COM.CONFIRM, sender)[0].Equals(ADB.OUTPUT_RDY))
+                    discoveredCamera = true;
+                ++numTries;
+            }
+        });
+        // This is raised whether or not the camera ever reported ready, so handlers cannot treat
+        // it as success.
+        readFinishedMessageReturned?.Invoke(null, new EventArgs());
+    }
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Has no members; nothing here gives it state or behaviour.
+/// </summary>
+public sealed class EmptyMarker
+{
+}

@@ -1,0 +1,377 @@
+using System;
+using SoldeNiaTools.Extras.Messaging.Interfaces;
+using SoldeNiaTools.Settings.Interfaces;
+using GalaSoft.MvvmLight;
+using GalaSoft.MvvmLight.CommandWpf;
+using SoldeNiaTools.Messaging.Interfaces;
+using SoldeNiaTools.Messaging.Models;
+using System.Threading.Tasks;
+using SoldeNiaTools.Communicators.DataTypes;
+
+public sealed partial class PanTiltViewModel : ObservableObject, SoldeNiaTools.Messaging.Interfaces.INotifier
+{
+    private static readonly object _BlockingLock = new object();
+
+    public event EventHandler<NotifyEventArgs> Notify;
+
+    private readonly IDialogService _DialogService;
+
+    private bool _Blocking;
+
+    private PanTiltSettings _PanTilt;
+
+    public int TiltRotCache = 30;
+
+    private int _PanROT = 30;
+
+    [SoldeNiaTools.Settings.Savable]
+    public bool CanControlLimits
+    {
+        get { return _CanControlLimits; }
+        set { Set(nameof(CanControlLimits), ref _CanControlLimits, value); }
+    }
+
+    private bool _CanControlLimits = false;
+
+    public bool IsPan
+    {
+        get { return _IsPan; }
+        // Target changes only when this flag turns on. Turning it off leaves Target as it was, and
+        // IsTilt is not cleared.
+        set { if (Set(nameof(IsPan), ref _IsPan, value) && value) { Target = "Pan"; } }
+    }
+
+    private bool _IsPan = true;
+
+    public bool IsTilt
+    {
+        get { return _IsTilt; }
+        set { if (Set(nameof(IsTilt), ref _IsTilt, value) && value) { Target = "Tilt"; } }
+    }
+
+    private bool _IsTilt = false;
+
+    [SoldeNiaTools.Settings.Savable]
+    public double PanMaxAngle
+    {
+        get { return _PanMaxAngle; }
+        // The limit is kept in degrees here and in sub-units on PanTilt. _PanTilt must be set
+        // before this setter runs, or a null dereference follows.
+        set { if (Set(nameof(PanMaxAngle), ref _PanMaxAngle, value)) { _PanTilt.PanMaxSubAngle = _PanTilt.ConvertAngleToSubUnits(value, "Pan"); } }
+    }
+
+    private double _PanMaxAngle = 359;
+
+    public int PanMaxROT
+    {
+        get { return _PanMaxROT; }
+        private set
+        {
+            if (Set(nameof(PanMaxROT), ref _PanMaxROT, value))
+            {
+                PanTilt.PanMaxROT = value;
+            }
+        }
+    }
+
+    private int _PanMaxROT = 30;
+
+    [SoldeNiaTools.Settings.Savable]
+    public double PanMinAngle
+    {
+        get { return _PanMinAngle; }
+        set { if (Set(nameof(PanMinAngle), ref _PanMinAngle, value)) { _PanTilt.PanMinSubAngle = _PanTilt.ConvertAngleToSubUnits(value, "Pan"); } }
+    }
+
+    private double _PanMinAngle = 1;
+
+    public double PanPosition
+    {
+        get { return _PanPosition; }
+        private set { Set(nameof(PanPosition), ref _PanPosition, value); }
+    }
+
+    private double _PanPosition = 180;
+
+    public int PanROT
+    {
+        get { return PanTilt.PanROT; }
+        set
+        {
+            if (Set(nameof(PanROT), ref _PanROT, value))
+            {
+                PanTilt.PanROT = value;
+                // This pulls the maximum back from PanTilt after the speed is stored, so the
+                // read-only PanMaxROT follows any change PanTilt makes.
+                PanMaxROT = PanTilt.PanMaxROT;
+            }
+        }
+    }
+
+    public PanTiltSettings PanTilt
+    {
+        get { return _PanTilt; }
+        private set { Set(nameof(PanTilt), ref _PanTilt, value); }
+    }
+
+    public bool PTConnected
+    {
+        get { return _PTConnected; }
+        set { Set(nameof(PTConnected), ref _PTConnected, value); }
+    }
+
+    private bool _PTConnected = false;
+
+    public int StopInterval
+    {
+        get { return _StopInterval; }
+        set { if (Set(nameof(StopInterval), ref _StopInterval, value)) { PanTilt.StopInterval = value; } }
+    }
+
+    private int _StopInterval = 500;
+
+    public string Target
+    {
+        get { return _Target; }
+        set { Set(nameof(Target), ref _Target, value); }
+    }
+
+    private string _Target = "Pan";
+
+    [SoldeNiaTools.Settings.Savable]
+    public double TiltMaxAngle
+    {
+        get { return _TiltMaxAngle; }
+        set { if (Set(nameof(TiltMaxAngle), ref _TiltMaxAngle, value)) { _PanTilt.TiltMaxSubAngle = _PanTilt.ConvertAngleToSubUnits(value, "Tilt"); } }
+    }
+
+    private double _TiltMaxAngle = 359; //max
+
+    public int TiltMaxROT
+    {
+        get { return _TiltMaxROT; }
+        private set
+        {
+            if (Set(nameof(TiltMaxROT), ref _TiltMaxROT, value))
+            {
+                // This writes PanTilt.PanMaxROT, the same target as the PanMaxROT setter.
+                PanTilt.PanMaxROT = value;
+            }
+        }
+    }
+
+    private int _TiltMaxROT = 30;
+
+    [SoldeNiaTools.Settings.Savable]
+    public double TiltMinAngle
+    {
+        get { return _TiltMinAngle; }
+        set { if (Set(nameof(TiltMinAngle), ref _TiltMinAngle, value)) { _PanTilt.TiltMinSubAngle = _PanTilt.ConvertAngleToSubUnits(value, "Tilt"); } }
+    }
+
+    private double _TiltMinAngle = 1; //min
+
+    public double TiltPosition
+    {
+        get { return _TiltPosition; }
+        set { Set(nameof(TiltPosition), ref _TiltPosition, value); }
+    }
+
+    private double _TiltPosition = 180;
+
+    public int TiltROT
+    {
+        get { return PanTilt.TiltROT; }
+        set
+        {
+            // TiltRotCache is only a change detector. The getter reads PanTilt.TiltROT, so the
+            // cache and the settings can drift apart.
+            if (Set(nameof(TiltROT), ref TiltRotCache, value))
+            {
+                PanTilt.TiltROT = value;
+                // This assigns TiltMaxROT to itself, so Set reports no change and PanTilt is not
+                // updated here.
+                TiltMaxROT = TiltMaxROT;
+            }
+        }
+    }
+
+    public bool CanClick
+    {
+        get { return _CanClick; }
+        set { Set(nameof(CanClick), ref _CanClick, value); }
+    }
+
+    private bool _CanClick = true;
+
+    public RelayCommand ConnectCmd
+    {
+        get { return _ConnectCmd ?? (_ConnectCmd = new RelayCommand(() => Connect(), () => CanConnect())); }
+    }
+
+    private RelayCommand _ConnectCmd;
+
+    public RelayCommand<int> GotoCmd
+    {
+        get { return _GotoCmd ?? (_GotoCmd = new RelayCommand<int>(pos => Goto(pos), c => IsPTConnected(c))); }
+    }
+
+    private RelayCommand<int> _GotoCmd;
+
+    public RelayCommand PanLeftCmd
+    {
+        get { return _PanLeftCmd ?? (_PanLeftCmd = new RelayCommand(() => PanLeft(), () => CanPanLeft())); }
+    }
+
+    private RelayCommand _PanLeftCmd;
+
+    public RelayCommand PanRightCmd
+    {
+        get { return _PanRightCmd ?? (_PanRightCmd = new RelayCommand(() => PanRight(), () => CanPanRight())); }
+    }
+
+    private RelayCommand _PanRightCmd;
+
+    public RelayCommand ResetCmd
+    {
+        get { return _ResetCmd ?? (_ResetCmd = new RelayCommand(() => ResetPTSettings())); }
+    }
+
+    private RelayCommand _ResetCmd;
+
+    public RelayCommand StopCmd
+    {
+        get { return _StopCmd ?? (_StopCmd = new RelayCommand(() => StopPT(), () => CanStop())); }
+    }
+
+    private RelayCommand _StopCmd;
+
+    public RelayCommand StopPanCmd
+    {
+        get { return _StopPanCmd ?? (_StopPanCmd = new RelayCommand(() => StopPan(), () => CanStopPan())); }
+    }
+
+    private RelayCommand _StopPanCmd;
+
+    public RelayCommand StopTiltCmd
+    {
+        get { return _StopTiltCmd ?? (_StopTiltCmd = new RelayCommand(() => StopTilt(), () => CanStopTilt())); }
+    }
+
+    private RelayCommand _StopTiltCmd;
+
+    public RelayCommand TiltDownCmd
+    {
+        get { return _TiltDownCmd ?? (_TiltDownCmd = new RelayCommand(() => TiltDown(), () => CanTiltDown())); }
+    }
+
+    private RelayCommand _TiltDownCmd;
+
+    public RelayCommand TiltUpCmd
+    {
+        get { return _TiltUpCmd ?? (_TiltUpCmd = new RelayCommand(() => TiltUp(), () => CanTiltUp())); }
+    }
+
+    private RelayCommand _TiltUpCmd;
+
+    /// <summary>
+    /// PanTilt is assigned first because the angle setters and the speed getters dereference it.
+    /// Connection state is copied once, and later changes arrive through ConnectionChanged.
+    /// </summary>
+    public PanTiltViewModel(PanTiltSettings pt, ISettingsService settingsService, string contextString, IDialogService dialogService = null, IHelpService helpService = null, bool showInvertSettings = false)
+    {
+        PanTilt = pt;
+        _DialogService = dialogService;
+        pt.PanAngleChanged += Pt_PanAngleChanged;
+        pt.TiltAngleChanged += Pt_TiltAngleChanged;
+        pt.ConnectionChanged += Pt_ConnectionChanged;
+        PTConnected = pt.PTConnected;
+    }
+
+    private async void ClickCooldown()
+    {
+        Log(ResourceStrings.Get(222079816));
+        // The cooldown clears CanClick for 500 ms. Calls that overlap each set it back to true
+        // after their own delay, so the earliest one to finish re-enables clicks.
+        CanClick = false; // we don't want the user interfering
+        await Task.Delay(500);
+        CanClick = true; // resume
+    }
+
+    private async void ButtonCooldown()
+    {
+        Log(ResourceStrings.Get(222079836));
+        CanClick = false; // we don't want the user interfering
+        await Task.Delay(500);
+        CanClick = true; // resume
+    }
+
+    /// <summary>
+    /// Because this is async void, callers can't await it or catch its exceptions. An exception
+    /// thrown mid-send would leave _Blocking set to true.
+    /// </summary>
+    private async void SendCharacter(string commandText)
+    {
+        // The method returns quietly when the link is down, so no notice is raised and the flag is
+        // not touched.
+        if (!PanTilt.Communicator.IsConnected)
+        {
+            return;
+        }
+
+        // This waits until any earlier send has cleared the flag, so the characters of two
+        // commands don't interleave. The check and the set below are separate steps, so two
+        // callers that both see false can both go on.
+        while (_Blocking)
+        {
+            await Task.Delay(100);
+        }
+
+        // The flag is only written under the static lock. Because the lock is static, it is shared
+        // by every instance of this view model.
+        lock (_BlockingLock)
+        {
+            _Blocking = true;
+        }
+
+        foreach (char l in commandText)
+        {
+            // The character's code in lowercase hex is passed along with the framed text
+            // "#P2301616A" plus the character. For example, 'A' gives "41".
+            string w = String.Format("{0:x}", l);
+            int ii = 0;
+            string respuesta;
+
+            // Each character is resent while the reply differs from "#P" followed by that
+            // character, up to 5 retries after the first try. Once ii reaches 5, the loop ends
+            // even if the last reply matched.
+            while ((respuesta = await PanTilt.Communicator.SendSyncAsync(new CommunicationData(w, String.Format("#P2301616A{0}", l)))) != "#P" + l.ToString() && ii < 5)
+            {
+                Console.WriteLine(ResourceStrings.Get(222079780));
+                // Thread.Sleep blocks whichever thread runs this continuation, which may be the UI
+                // thread, for 100 ms per retry.
+                System.Threading.Thread.Sleep(100);
+                ii++;
+            }
+
+            // Reaching 5 means all retries ran out. A notice is raised and the remaining
+            // characters are not sent. The flag is still cleared below, so later sends are not
+            // left waiting forever.
+            if (ii == 5)
+            {
+                OnNotify(ResourceStrings.Get(222079747) + commandText + ResourceStrings.Get(222080207), MessageTypes.Error);
+                break;
+            }
+
+            Console.WriteLine("Pan Tilt responde con: " + respuesta);
+            System.Threading.Thread.Sleep(100);
+        }
+
+        lock (_BlockingLock)
+        {
+            _Blocking = false;
+        }
+
+        Console.WriteLine(ResourceStrings.Get(222080171));
+    }
+}

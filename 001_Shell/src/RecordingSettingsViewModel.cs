@@ -1,0 +1,135 @@
+using GalaSoft.MvvmLight;
+using GalaSoft.MvvmLight.CommandWpf;
+using SubC.Standard.Helpers;
+using SubCTools;
+using SubCTools.Attributes;
+using SubCTools.Communicators.Interfaces;
+using SubCTools.Converters;
+using SubCTools.Enums;
+using SubCTools.Extras.Communicators;
+using SubCTools.Extras.Messaging.Interfaces;
+using SubCTools.Interfaces;
+using SubCTools.Settings.Interfaces;
+using System;
+using System.Collections.ObjectModel;
+using System.Windows;
+
+public sealed partial class RecordingSettingsViewModel : ObservableObject
+{
+    private double diskSpaceRemainingGB;
+    private string encoder;
+    private RelayCommand fileDurationCmd;
+    private RelayCommand fileSizeCmd;
+    private TimeSpan maxFileTime;
+    private long maxFileSize;
+    private VideoFormat preset;
+    private RelayCommand quality4KCmd;
+    private RelayCommand qualityHDCmd;
+    private RelayCommand qualitySDCmd;
+    private string recordingTimeRemaining;
+    private RelayCommand setVideosDirectoryCmd;
+    private RelayCommand<string> videoEncoderCmd;
+    private string videoName;
+    private RelayCommand videoNameChanged;
+    private string videosDirectory;
+    private readonly IDispatcher dispatcher;
+
+    public RecordingSettingsViewModel(ICommunicator com, ISettingsService settings, IDialogService dialogService, IDispatcher mainDispatcher)
+    {
+        Communicator = com;
+        dispatcher = mainDispatcher;
+        Communicator.IsConnectedChanged += Communicator_IsConnectedChanged;
+        Communicator.DataReceived += Communicator_DataReceived;
+    }
+
+    private readonly ObservableCollection<string> recordingInformation = new ObservableCollection<string>();
+
+    public ICommunicator Communicator { get; }
+    public double DiskSpaceRemainingGB
+    {
+        get => diskSpaceRemainingGB;
+        set
+        {
+            _ = Set(ref diskSpaceRemainingGB, value);
+            // Any change in free space recalculates the recording estimate through
+            // UpdateFileCamera.
+            UpdateFileCamera();
+        }
+    }
+    public string Encoder { get => encoder; set => Set(ref encoder, value); }
+
+    /// <summary>
+    /// The encoder list is exposed under this name, backed by the recordingInformation collection.
+    /// </summary>
+    public ObservableCollection<string> Encoders => recordingInformation;
+
+    public RelayCommand FileDurationCmd => fileDurationCmd ?? (fileDurationCmd = new RelayCommand(OnFileDurationChanged));
+
+    public RelayCommand FileSizeCmd => fileSizeCmd ?? (fileSizeCmd = new RelayCommand(OnFileSizeChanged));
+
+    /// <summary>
+    /// The converter allows this value to be set from its string form.
+    /// </summary>
+    [Converter(typeof(StringToTimeSpan))]
+    public TimeSpan MaxFileDuration
+    {
+        get => maxFileTime;
+        set => Set(ref maxFileTime, value);
+    }
+
+    public long MaxFileSize
+    {
+        get => maxFileSize;
+        set => Set(ref maxFileSize, value);
+    }
+
+    /// <summary>
+    /// Both converter attributes name the same type, so the preset converts from a string through
+    /// either mechanism.
+    /// </summary>
+    [Converter(typeof(StringToVideoFormat))]
+    [SubC.Standard.Attributes.PropertyConverter(typeof(StringToVideoFormat))]
+    public VideoFormat Preset
+    {
+        get => preset;
+        set
+        {
+            _ = Set(ref preset, value);
+            // Changing the preset triggers the same recalculation as a change in disk space.
+            UpdateFileCamera();
+        }
+    }
+
+    public RelayCommand Quality4KCmd => quality4KCmd ?? (quality4KCmd = new RelayCommand(OnQuality4K));
+
+    public RelayCommand QualityHDCmd => qualityHDCmd ?? (qualityHDCmd = new RelayCommand(OnQualityHD));
+
+    public RelayCommand QualitySDCmd => qualitySDCmd ?? (qualitySDCmd = new RelayCommand(OnQualitySD));
+
+    public string RecordingTimeRemaining { get => recordingTimeRemaining; set => Set(ref recordingTimeRemaining, value); }
+
+    public RelayCommand SetVideosDirectoryCmd => setVideosDirectoryCmd ?? (setVideosDirectoryCmd = new RelayCommand(OnSetVideosDirectory));
+
+    public RelayCommand<string> VideoEncoderCmd => videoEncoderCmd ?? (videoEncoderCmd = new RelayCommand<string>(OnVideoEncoderChanged));
+
+    public string VideoName
+    {
+        get => videoName;
+
+        set
+        {
+            Console.WriteLine(value);
+            // Illegal file-name characters are removed before storing, so the stored name can
+            // differ from what was typed. Change notification then reflects the cleaned value.
+            Set(ref videoName, Paths.RemoveIllegalFileOrFolderCharacters(value, default(Paths.FileSystem), true));
+        }
+    }
+
+    public RelayCommand VideoNameChangedCmd => videoNameChanged ?? (videoNameChanged = new RelayCommand(OnVideoNameChanged));
+
+    /// <summary>
+    /// Forward slashes are removed before the Windows path check. A null value throws at Replace
+    /// before any cleaning is done.
+    /// </summary>
+    public string VideosDirectory { get => videosDirectory; set => Set(ref videosDirectory, Paths.RemoveIllegalPathCharacters(value.Replace(@"/", string.Empty), Paths.FileSystem.Windows, true)); }
+}

@@ -1,0 +1,51 @@
+using GalaSoft.MvvmLight;
+using GalaSoft.MvvmLight.CommandWpf;
+using System.Collections.ObjectModel;
+
+public sealed partial class SerialAddressViewModel
+    : ObservableObject
+{
+    //PRIVATE FIELDS
+    private readonly SubCTools.Extras.Communicators.SubCObservableSerial _serial;
+    private readonly SubCTools.Interfaces.IDispatcher _dispatcher;
+    private readonly SubCTools.Settings.Interfaces.ISettingsService _settings;
+    private readonly System.Collections.ObjectModel.ObservableCollection<string> _addresses = new();
+    private GalaSoft.MvvmLight.CommandWpf.RelayCommand<string>? _activateAddressCmd;
+    private string _activeAddress = string.Empty;
+    private GalaSoft.MvvmLight.CommandWpf.RelayCommand<string>? _addAddressCmd;
+    private GalaSoft.MvvmLight.CommandWpf.RelayCommand<string>? _removeAddressCmd;
+
+    //PUBLIC CONSTRUCTORS
+    public SerialAddressViewModel(SubCTools.Settings.Interfaces.ISettingsService settings, SubCTools.Extras.Communicators.SubCObservableSerial subCObservableSerial, SubCTools.Interfaces.IDispatcher dispatcher)
+    {
+        _settings = settings;
+        _serial = subCObservableSerial;
+        _dispatcher = dispatcher;
+        // Addresses are loaded during construction, before any binding reads them.
+        LoadAddresses();
+    }
+
+    //PUBLIC PROPERTIES
+    /// <summary>
+    /// Gets the command to set the <see cref="ActiveAddress"/> to an <see cref="Addresses"/> item.
+    /// </summary>
+    public RelayCommand<string>? ActivateAddressCmd => _activateAddressCmd ??= new RelayCommand<string>(ActivateAddress);
+    /// <summary>
+    /// Gets the active Host Name or IP Address.
+    /// </summary>
+    public string ActiveAddress
+    { get => _activeAddress; set { if (Set(ref _activeAddress, value)) { _serial.Append = string.IsNullOrEmpty(value) ? string.Empty : "http://" + ActiveAddress; } } }
+
+    /// <summary>
+    /// Gets the command to add an address to the <see cref="Addresses"/>.
+    /// </summary>
+    public RelayCommand<string>? AddAddressCmd => _addAddressCmd ??= new RelayCommand<string>(AddAddress);
+    /// <summary>
+    /// Gets the available Host Names and Ip Addresses.
+    /// </summary>
+    public ObservableCollection<string> Addresses => _addresses;
+    /// <summary>
+    /// Gets the command to remove an address from the <see cref="Addresses"/>.
+    /// </summary>
+    public RelayCommand<string>? RemoveAddressCmd => _removeAddressCmd ??= new RelayCommand<string>(RemoveAddress);
+}

@@ -1,0 +1,72 @@
+using GalaSoft.MvvmLight;
+
+public sealed partial class StreamViewModel
+	: ObservableObject
+{
+	//PRIVATE FIELDS
+	private readonly SubCTools.Interfaces.IDispatcher _dispatcher;
+	private readonly SubCTools.SubCLive.Interfaces.IPreviewInput _previewInput;
+	private string? _indicatorColor;
+	private bool _isStreaming;
+	private GalaSoft.MvvmLight.CommandWpf.RelayCommand? _restartCmd;
+	private int _streamBitrate;
+	private int _streamFPS;
+	private int _streamPort;
+	private string? _streamResolution;
+	private GalaSoft.MvvmLight.CommandWpf.RelayCommand<string>? _videoResolutionCmd;
+	private readonly System.Collections.ObjectModel.ObservableCollection<string> _videoResolutions = new();
+	private readonly SubCTools.Communicators.Interfaces.ICommunicator _communicator;
+
+	/// <summary>
+	/// Async void because it is bound as a command handler; exceptions from either send are not
+	/// observed by the caller.
+	/// </summary>
+	private async void Restart()
+	{
+		// IsStreaming is cleared before Stop is sent, so the indicator changes while the stream is
+		// down; it is set again only after Start returns.
+		IsStreaming = false;
+		await Communicator.SendAsync("Stop");
+		await Communicator.SendAsync("Start");
+		IsStreaming = true;
+	}
+
+	public StreamViewModel(SubCTools.Settings.Interfaces.ISettingsService settings, SubCTools.Communicators.Interfaces.ICommunicator communicator, SubCTools.SubCLive.Interfaces.IPreviewInput previewInput, SubCTools.Interfaces.IDispatcher dispatcher)
+	{
+		_communicator = communicator;
+		this._previewInput = previewInput;
+		this._dispatcher = dispatcher;
+
+		// Subscribed for the life of this view model and never removed in the shown code.
+		Communicator.DataReceived += this.OnDataReceived;
+	}
+
+	public SubCTools.Communicators.Interfaces.ICommunicator Communicator => this._communicator;
+
+	public string? IndicatorColor { get => _indicatorColor; set => Set(ref _indicatorColor, value); }
+
+	public bool IsStreaming
+	{
+		get => _isStreaming;
+		set
+		{
+			Set(ref _isStreaming, value);
+			// Red while streaming, green while stopped.
+			IndicatorColor = value ? "#d41000" : "#128423";
+		}
+	}
+
+	public GalaSoft.MvvmLight.CommandWpf.RelayCommand RestartCmd => _restartCmd ??= new GalaSoft.MvvmLight.CommandWpf.RelayCommand(Restart);
+
+	public int StreamBitrate { get => _streamBitrate; set => Set(ref _streamBitrate, value); }
+
+	public int StreamFPS { get => _streamFPS; set => Set(ref _streamFPS, value); }
+
+	public int StreamPort { get => _streamPort; set => Set(ref _streamPort, value); }
+
+	public string? StreamResolution { get => _streamResolution; set => Set(ref _streamResolution, value); }
+
+	public GalaSoft.MvvmLight.CommandWpf.RelayCommand<string> VideoResolutionCmd => _videoResolutionCmd ??= new GalaSoft.MvvmLight.CommandWpf.RelayCommand<string>(SetVideoResolution);
+
+	public System.Collections.ObjectModel.ObservableCollection<string> VideoResolutions => _videoResolutions;
+}
