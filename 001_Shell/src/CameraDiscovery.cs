@@ -1,11 +1,11 @@
-using SubCTools.Extras.Communicators;
-using SubCTools.Extras.Helpers;
+using SoldeNiaTools.Extras.Communicators;
+using SoldeNiaTools.Extras.Helpers;
 using System;
 using System.Net;
 using System.Net.Http;
 using System.Net.NetworkInformation;
 using System.Threading.Tasks;
-using SubCTools.SubCUI.Controls;
+using SoldeNiaTools.SubCUI.Controls;
 
 public static partial class CameraDiscovery
 {

@@ -1,23 +1,23 @@
 using App.Shell;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.CommandWpf;
-using SubC.Core.Models;
-using SubC.Standard.Attributes;
-using SubC.Standard.Extensions;
-using SubCTools;
-using SubCTools.Attributes;
-using SubCTools.Communicators.DataTypes;
-using SubCTools.Communicators.Interfaces;
-using SubCTools.Converters;
-using SubCTools.Enums;
-using SubCTools.Extensions;
-using SubCTools.Extras;
-using SubCTools.Extras.Messaging.Interfaces;
-using SubCTools.Interfaces;
-using SubCTools.Messaging.Interfaces;
-using SubCTools.Messaging.Models;
-using SubCTools.Models;
-using SubCTools.Settings.Interfaces;
+using SoldeNia.Core.Models;
+using SoldeNia.Standard.Attributes;
+using SoldeNia.Standard.Extensions;
+using SoldeNiaTools;
+using SoldeNiaTools.Attributes;
+using SoldeNiaTools.Communicators.DataTypes;
+using SoldeNiaTools.Communicators.Interfaces;
+using SoldeNiaTools.Converters;
+using SoldeNiaTools.Enums;
+using SoldeNiaTools.Extensions;
+using SoldeNiaTools.Extras;
+using SoldeNiaTools.Extras.Messaging.Interfaces;
+using SoldeNiaTools.Interfaces;
+using SoldeNiaTools.Messaging.Interfaces;
+using SoldeNiaTools.Messaging.Models;
+using SoldeNiaTools.Models;
+using SoldeNiaTools.Settings.Interfaces;
 using System;
 using System.Collections.ObjectModel;
 using System.Diagnostics;
@@ -109,7 +109,7 @@ public sealed partial class CameraViewModel : ObservableObject, INotifier
         IHelpService helpService,
         IDispatcher dispatcher,
         CameraInfoViewModel discoveryService,
-        SubCTools.Settings.FeatureToggler featureToggler)
+        SoldeNiaTools.Settings.FeatureToggler featureToggler)
     {
         _communicator = communicator;
         _dispatcher = dispatcher;

@@ -1,8 +1,8 @@
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.CommandWpf;
-using SubCTools.Communicators.Interfaces;
-using SubCTools.Extras.Messaging.Interfaces;
-using SubCTools.Settings.Interfaces;
+using SoldeNiaTools.Communicators.Interfaces;
+using SoldeNiaTools.Extras.Messaging.Interfaces;
+using SoldeNiaTools.Settings.Interfaces;
 
 public sealed partial class EventLogViewModel
 	: ObservableObject

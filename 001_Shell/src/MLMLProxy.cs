@@ -22,6 +22,6 @@ public sealed class StrobeStateSource
 	public StrobeStateSource()
 	{
 		// Points the base converter at StrobeStates so its values can be listed and converted.
-		enumType = typeof(SubCTools.Enums.StrobeStates);
+		enumType = typeof(SoldeNiaTools.Enums.StrobeStates);
 	}
 }

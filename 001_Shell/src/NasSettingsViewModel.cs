@@ -1,13 +1,13 @@
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.CommandWpf;
-using SubCTools.Communicators.Interfaces;
+using SoldeNiaTools.Communicators.Interfaces;
 
 public sealed partial class NasSettingsViewModel
 	: ObservableObject
 {
 	//PRIVATE FIELDS
 	private bool _buttonEnabled;
-	private SubCTools.Communicators.Interfaces.ICommunicator _communicator;
+	private SoldeNiaTools.Communicators.Interfaces.ICommunicator _communicator;
 	private bool _nasEnabled;
 	private string _nasIP;
 	private RelayCommand _nasIPCmd;
@@ -28,7 +28,7 @@ public sealed partial class NasSettingsViewModel
 	private string _nasStatus = "Not Mounted";
 
 	//PUBLIC CONSTRUCTOR
-	public NasSettingsViewModel(SubCTools.Communicators.Interfaces.ICommunicator communicator, SubCTools.Settings.Interfaces.ISettingsService settings)
+	public NasSettingsViewModel(SoldeNiaTools.Communicators.Interfaces.ICommunicator communicator, SoldeNiaTools.Settings.Interfaces.ISettingsService settings)
 	{
 		this._communicator = communicator;
 	}

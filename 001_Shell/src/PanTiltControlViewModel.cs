@@ -1,6 +1,6 @@
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.CommandWpf;
-using SubCTools.Communicators.Interfaces;
+using SoldeNiaTools.Communicators.Interfaces;
 
 public sealed partial class PanTiltControlViewModel
 	: ObservableObject
@@ -20,7 +20,7 @@ public sealed partial class PanTiltControlViewModel
 	private RelayCommand _tiltUpCmd;
 
 	//PUBLIC CONSTRUCTORS
-	public PanTiltControlViewModel(SubCTools.Communicators.Interfaces.ICommunicator communicator)
+	public PanTiltControlViewModel(SoldeNiaTools.Communicators.Interfaces.ICommunicator communicator)
 	{
 		_communicator = communicator;
 	}

@@ -1,17 +1,17 @@
-using SubCTools.Settings;
+using SoldeNiaTools.Settings;
 using System;
 using System.Collections.Generic;
 
 public sealed partial class PanTiltSettings
-	: SubCTools.Extras.Settings.SavableObject
+	: SoldeNiaTools.Extras.Settings.SavableObject
 {
 	//PRIVATE FIELDS
-	private readonly SubCTools.Interfaces.IDispatcher _dispatcher;
+	private readonly SoldeNiaTools.Interfaces.IDispatcher _dispatcher;
 	private readonly List<System.EventHandler<string>> _handlers = new();
 	private System.EventHandler<double>? _panPositionChanged;
 	private System.EventHandler<double>? _tiltPositionChanged;
 	private System.EventHandler<bool>? _connectedChanged;
-	private SubCTools.Communicators.Interfaces.ICommunicator? _communicator;
+	private SoldeNiaTools.Communicators.Interfaces.ICommunicator? _communicator;
 	private bool _forceConnection;
 	/// <summary>
 	/// Every ten seconds the tick handler runs while ShouldConnect is true; Start and Stop are
@@ -39,7 +39,7 @@ public sealed partial class PanTiltSettings
 	private int _tiltPosition;
 	private int _tiltROT = 30;
 
-	public PanTiltSettings(SubCTools.Communicators.Interfaces.ICommunicator communicator, SubCTools.Settings.Interfaces.ISettingsService settings, SubCTools.Interfaces.IDispatcher dispatcher, string settingsFileName)
+	public PanTiltSettings(SoldeNiaTools.Communicators.Interfaces.ICommunicator communicator, SoldeNiaTools.Settings.Interfaces.ISettingsService settings, SoldeNiaTools.Interfaces.IDispatcher dispatcher, string settingsFileName)
 		: base(settings, dispatcher, false)
 	{
 		_dispatcher = dispatcher;
@@ -51,7 +51,7 @@ public sealed partial class PanTiltSettings
 		LoadSettingsAsync();
 	}
 
-	public SubCTools.Communicators.Interfaces.ICommunicator Communicator
+	public SoldeNiaTools.Communicators.Interfaces.ICommunicator Communicator
 	{
 		get => _communicator;
 		set

@@ -1,5 +1,5 @@
 using GalaSoft.MvvmLight;
-using SubCTools;
+using SoldeNiaTools;
 using System;
 
 public sealed class ProgressItem : ObservableObject

@@ -1,12 +1,12 @@
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.CommandWpf;
-using SubCTools;
-using SubCTools.Communicators.Interfaces;
-using SubCTools.Enums;
-using SubCTools.Extras.Communicators;
-using SubCTools.Extras.Messaging.Interfaces;
-using SubCTools.Models;
-using SubCTools.Settings.Interfaces;
+using SoldeNiaTools;
+using SoldeNiaTools.Communicators.Interfaces;
+using SoldeNiaTools.Enums;
+using SoldeNiaTools.Extras.Communicators;
+using SoldeNiaTools.Extras.Messaging.Interfaces;
+using SoldeNiaTools.Models;
+using SoldeNiaTools.Settings.Interfaces;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -84,7 +84,7 @@ public sealed partial class RayfinConnectionViewModel : ObservableObject
             {
                 // Ports that are already open are skipped, because changing their baud rate or
                 // closing them would break whoever holds them.
-                if (com is SubCObservableSerial serial && !serial.IsConnected)
+                if (com is SoldeNiaObservableSerial serial && !serial.IsConnected)
                 {
                     foreach (int baudRate in SerialLibrary.BaudRates)
                     {

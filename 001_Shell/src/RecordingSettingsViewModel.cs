@@ -1,15 +1,15 @@
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.CommandWpf;
-using SubC.Standard.Helpers;
-using SubCTools;
-using SubCTools.Attributes;
-using SubCTools.Communicators.Interfaces;
-using SubCTools.Converters;
-using SubCTools.Enums;
-using SubCTools.Extras.Communicators;
-using SubCTools.Extras.Messaging.Interfaces;
-using SubCTools.Interfaces;
-using SubCTools.Settings.Interfaces;
+using SoldeNia.Standard.Helpers;
+using SoldeNiaTools;
+using SoldeNiaTools.Attributes;
+using SoldeNiaTools.Communicators.Interfaces;
+using SoldeNiaTools.Converters;
+using SoldeNiaTools.Enums;
+using SoldeNiaTools.Extras.Communicators;
+using SoldeNiaTools.Extras.Messaging.Interfaces;
+using SoldeNiaTools.Interfaces;
+using SoldeNiaTools.Settings.Interfaces;
 using System;
 using System.Collections.ObjectModel;
 using System.Windows;
@@ -88,7 +88,7 @@ public sealed partial class RecordingSettingsViewModel : ObservableObject
     /// either mechanism.
     /// </summary>
     [Converter(typeof(StringToVideoFormat))]
-    [SubC.Standard.Attributes.PropertyConverter(typeof(StringToVideoFormat))]
+    [SoldeNia.Standard.Attributes.PropertyConverter(typeof(StringToVideoFormat))]
     public VideoFormat Preset
     {
         get => preset;

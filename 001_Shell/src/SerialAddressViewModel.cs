@@ -6,9 +6,9 @@ public sealed partial class SerialAddressViewModel
     : ObservableObject
 {
     //PRIVATE FIELDS
-    private readonly SubCTools.Extras.Communicators.SubCObservableSerial _serial;
-    private readonly SubCTools.Interfaces.IDispatcher _dispatcher;
-    private readonly SubCTools.Settings.Interfaces.ISettingsService _settings;
+    private readonly SoldeNiaTools.Extras.Communicators.SoldeNiaObservableSerial _serial;
+    private readonly SoldeNiaTools.Interfaces.IDispatcher _dispatcher;
+    private readonly SoldeNiaTools.Settings.Interfaces.ISettingsService _settings;
     private readonly System.Collections.ObjectModel.ObservableCollection<string> _addresses = new();
     private GalaSoft.MvvmLight.CommandWpf.RelayCommand<string>? _activateAddressCmd;
     private string _activeAddress = string.Empty;
@@ -16,7 +16,7 @@ public sealed partial class SerialAddressViewModel
     private GalaSoft.MvvmLight.CommandWpf.RelayCommand<string>? _removeAddressCmd;
 
     //PUBLIC CONSTRUCTORS
-    public SerialAddressViewModel(SubCTools.Settings.Interfaces.ISettingsService settings, SubCTools.Extras.Communicators.SubCObservableSerial subCObservableSerial, SubCTools.Interfaces.IDispatcher dispatcher)
+    public SerialAddressViewModel(SoldeNiaTools.Settings.Interfaces.ISettingsService settings, SoldeNiaTools.Extras.Communicators.SoldeNiaObservableSerial subCObservableSerial, SoldeNiaTools.Interfaces.IDispatcher dispatcher)
     {
         _settings = settings;
         _serial = subCObservableSerial;

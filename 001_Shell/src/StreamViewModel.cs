@@ -4,8 +4,8 @@ public sealed partial class StreamViewModel
 	: ObservableObject
 {
 	//PRIVATE FIELDS
-	private readonly SubCTools.Interfaces.IDispatcher _dispatcher;
-	private readonly SubCTools.SubCLive.Interfaces.IPreviewInput _previewInput;
+	private readonly SoldeNiaTools.Interfaces.IDispatcher _dispatcher;
+	private readonly SoldeNiaTools.SoldeNiaLive.Interfaces.IPreviewInput _previewInput;
 	private string? _indicatorColor;
 	private bool _isStreaming;
 	private GalaSoft.MvvmLight.CommandWpf.RelayCommand? _restartCmd;
@@ -15,7 +15,7 @@ public sealed partial class StreamViewModel
 	private string? _streamResolution;
 	private GalaSoft.MvvmLight.CommandWpf.RelayCommand<string>? _videoResolutionCmd;
 	private readonly System.Collections.ObjectModel.ObservableCollection<string> _videoResolutions = new();
-	private readonly SubCTools.Communicators.Interfaces.ICommunicator _communicator;
+	private readonly SoldeNiaTools.Communicators.Interfaces.ICommunicator _communicator;
 
 	/// <summary>
 	/// Async void because it is bound as a command handler; exceptions from either send are not
@@ -31,7 +31,7 @@ public sealed partial class StreamViewModel
 		IsStreaming = true;
 	}
 
-	public StreamViewModel(SubCTools.Settings.Interfaces.ISettingsService settings, SubCTools.Communicators.Interfaces.ICommunicator communicator, SubCTools.SubCLive.Interfaces.IPreviewInput previewInput, SubCTools.Interfaces.IDispatcher dispatcher)
+	public StreamViewModel(SoldeNiaTools.Settings.Interfaces.ISettingsService settings, SoldeNiaTools.Communicators.Interfaces.ICommunicator communicator, SoldeNiaTools.SoldeNiaLive.Interfaces.IPreviewInput previewInput, SoldeNiaTools.Interfaces.IDispatcher dispatcher)
 	{
 		_communicator = communicator;
 		this._previewInput = previewInput;
@@ -41,7 +41,7 @@ public sealed partial class StreamViewModel
 		Communicator.DataReceived += this.OnDataReceived;
 	}
 
-	public SubCTools.Communicators.Interfaces.ICommunicator Communicator => this._communicator;
+	public SoldeNiaTools.Communicators.Interfaces.ICommunicator Communicator => this._communicator;
 
 	public string? IndicatorColor { get => _indicatorColor; set => Set(ref _indicatorColor, value); }
 

@@ -10,17 +10,17 @@ using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
-using SubCTools;
-using SubCTools.Communicators;
-using SubCTools.Droid;
-using SubCTools.Enums;
-using SubCTools.Extras.Communicators;
-using SubCTools.Extras.Updaters;
-using SubCTools.Models;
-using SubCTools.Networking;
-using SubCTools.Zeroconf;
+using SoldeNiaTools;
+using SoldeNiaTools.Communicators;
+using SoldeNiaTools.Droid;
+using SoldeNiaTools.Enums;
+using SoldeNiaTools.Extras.Communicators;
+using SoldeNiaTools.Extras.Updaters;
+using SoldeNiaTools.Models;
+using SoldeNiaTools.Networking;
+using SoldeNiaTools.Zeroconf;
 using Console = System.Console;
-using Device = SubCTools.Extras.Communicators.Device;
+using Device = SoldeNiaTools.Extras.Communicators.Device;
 using Timer = System.Timers.Timer;
 
 internal sealed partial class CameraUpdater

@@ -45,4 +45,13 @@ internal sealed class ResourceStrings {
     internal static string GetText() {
         return GetResourceManager().GetString("updater", resourceCulture);
     }
+    
+    // The hidden text behind the number is not decoded here: the lookup answers with the number's digits.
+    internal static string agp(int id) {
+        return id.ToString(global::System.Globalization.CultureInfo.InvariantCulture);
+    }
+    
+    internal static string Get(int id) {
+        return agp(id);
+    }
 }
