@@ -254,4 +254,113 @@ public sealed partial class BurstSettingsViewModel : ObservableObject
         _communicator.SendAsync("set_resolutions " + value);
         ShowJpgResolutions = value == "Raw" ? false : true;
     }
+
+    /// <summary>
+    /// On connect the camera is asked for its resolution lists; the answers arrive in
+    /// OnMessageReceived.
+    /// </summary>
+    private async void OnConnectionChanged(object? sender, bool isConnected)
+    {
+        if (!isConnected)
+            return;
+
+        await _communicator.SendAsync("get_resolutions");
+    }
+
+    /// <summary>
+    /// "JPEGResolutions=a,b" or "RawResolutions=a,b" replaces that list on the dispatcher's
+    /// thread; every other reply is left to the property setter.
+    /// </summary>
+    private void OnMessageReceived(object? sender, string data)
+    {
+        var parts = data?.Split(new[] { '=' }, 2);
+        if (parts == null || parts.Length < 2)
+            return;
+
+        var list = parts[0].Trim() == nameof(JPEGResolutions) ? _jPEGResolutions
+            : parts[0].Trim() == nameof(RawResolutions) ? _rawResolutions
+            : null;
+        if (list == null)
+            return;
+
+        var values = parts[1].Split(',').Select(v => v.Trim()).Where(v => v.Length > 0).ToList();
+        _dispatcher.Invoke(() =>
+        {
+            list.Clear();
+            foreach (var value in values)
+                list.Add(value);
+        });
+    }
+
+    private async void OnBurstNameChanged() => await _communicator.SendAsync("set_burst_name " + BurstName);
+
+    private async void OnStillNameChanged() => await _communicator.SendAsync("set_still_name " + StillName);
+
+    private async void SetBurstDirectory() => await _communicator.SendAsync("set_burst_directory " + BurstDirectory);
+
+    private async void SetStillsDirectory() => await _communicator.SendAsync("set_stills_directory " + StillsDirectory);
+
+    private async void OnJpegResolutionChanged() => await _communicator.SendAsync("set_jpeg_resolution " + JPEGResolution);
+
+    private async void UpdateRawResolution(string resolution)
+    {
+        if (resolution == null)
+            return;
+
+        await _communicator.SendAsync("set_raw_resolution " + resolution);
+    }
+
+    private void DecreaseBurstRate()
+    {
+        BurstRate--;
+        UpdateBurstRateAsync(BurstRate);
+    }
+
+    private void IncreaseBurstRate()
+    {
+        BurstRate++;
+        UpdateBurstRateAsync(BurstRate);
+    }
+
+    private void DecreaseJpegQuality()
+    {
+        JPEGQuality--;
+        UpdateJpegQualityAsync(JPEGQuality);
+    }
+
+    private void IncreaseJpegQuality()
+    {
+        JPEGQuality++;
+        UpdateJpegQualityAsync(JPEGQuality);
+    }
+
+    private void DecreaseMaxFiles()
+    {
+        MaxFilesPerDirectory--;
+        UpdateMaxFilesPerDirectoryAsync(MaxFilesPerDirectory);
+    }
+
+    private void IncreaseMaxFiles()
+    {
+        MaxFilesPerDirectory++;
+        UpdateMaxFilesPerDirectoryAsync(MaxFilesPerDirectory);
+    }
+
+    private async void UpdateBurstRateAsync(int rate) => await _communicator.SendAsync("set_burst_rate " + rate);
+
+    private async void UpdateJpegQualityAsync(int quality) => await _communicator.SendAsync("set_jpeg_quality " + quality);
+
+    private async void UpdateMaxFilesPerDirectoryAsync(int max) => await _communicator.SendAsync("set_max_files " + max);
+
+    private async void StartBurst()
+    {
+        IsBursting = true;
+        await _communicator.SendAsync("start_burst");
+    }
+
+    private async void StopBurst()
+    {
+        IsBursting = false;
+        await _communicator.SendAsync("stop_burst");
+    }
 }

@@ -88,6 +88,24 @@ public sealed partial class CameraConnectionViewModel : ObservableObject
         }
     }
 
+    /// <summary>
+    /// Subscribes to the IsConnected changes, including the null of an attempt in progress.
+    /// </summary>
+    public void afv(EventHandler<bool?> handler) => _isConnectedChanged += handler;
+
+    /// <summary>
+    /// The client's report is the only place that sets true. The commands are not re-queried
+    /// here: the report comes on the client's thread, where WPF's requery would not reach the
+    /// window.
+    /// </summary>
+    private void OnIsConnectedSoldeNia(object sender, bool isConnected) => IsConnected = isConnected;
+
+    private async void Disconnect()
+    {
+        await _tcpClient.DisconnectAsync();
+        IsConnected = false;
+    }
+
     private async void Connect()
     {
         if (string.IsNullOrEmpty(IPAddress))

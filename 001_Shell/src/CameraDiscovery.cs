@@ -1,6 +1,7 @@
 using SoldeNiaTools.Extras.Communicators;
 using SoldeNiaTools.Extras.Helpers;
 using System;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.NetworkInformation;
@@ -40,4 +41,22 @@ public static partial class CameraDiscovery
         // it as success.
         readFinishedMessageReturned?.Invoke(null, new EventArgs());
     }
+
+    /// <summary>
+    /// The dialog's button ends the wait on the user's side: it closes the open progress
+    /// dialogs, while the polling goes on to its end.
+    /// </summary>
+    private static void UpdateClicked()
+    {
+        foreach (var dialog in System.Windows.Application.Current.Windows.OfType<UpdateProgressDialog>().ToList())
+        {
+            dialog.Close();
+        }
+    }
+
+    /// <summary>
+    /// A reboot takes a while, so each probe is preceded by a blocking 10 second pause; the
+    /// three attempts then cover about half a minute.
+    /// </summary>
+    private static void WaitBetweenAttempts() => System.Threading.Thread.Sleep(TimeSpan.FromSeconds(10));
 }

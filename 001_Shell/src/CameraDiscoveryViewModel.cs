@@ -16,11 +16,12 @@ public sealed partial class CameraDiscoveryViewModel
     private readonly ObservableCollection<CameraInfo> _cameras = new ObservableCollection<CameraInfo>();
 
     /// <summary>
-    /// The timer and detector task start before the fields are assigned, so an early tick or
-    /// InitializeDetector could see a null detector.
+    /// The fields are assigned before the timer and detector task start, which read them.
     /// </summary>
     public CameraDiscoveryViewModel(IZeroConfDetector nearbyCameras, IDispatcher iDispatcher)
     {
+        this._iZeroConfDetector = nearbyCameras;
+        this._iDispatcher = iDispatcher;
         // Polls the detector every 4 seconds (4000 ms) for newly discovered cameras.
         var timerPoll = new Timer
         {
@@ -29,9 +30,14 @@ public sealed partial class CameraDiscoveryViewModel
         timerPoll.Elapsed += _timerPoll_Elapsed;
         timerPoll.Start();
         Task.Run(InitializeDetector);
-        this._iZeroConfDetector = nearbyCameras;
-        this._iDispatcher = iDispatcher;
     }
+
+    /// <summary>
+    /// The first poll runs straight away, so cameras already announced are listed without
+    /// waiting for the first tick.
+    /// </summary>
+    private void InitializeDetector() => _timerPoll_Elapsed(this, null);
+
     /// <summary>
     /// async void timer handler: exceptions here are not observed by the timer, and ticks can
     /// overlap if a connect takes longer than 4 seconds.

@@ -4,6 +4,9 @@ using SoldeNiaTools.Droid;
 using SoldeNiaTools.Interfaces;
 using System;
 using System.Collections.ObjectModel;
+using System.Collections.Specialized;
+using System.Linq;
+using SoldeNiaTools.Models;
 
 /// <summary>
 /// Holds the cameras and the type of the connected camera
@@ -56,5 +59,35 @@ public sealed partial class CameraSelectionModel : ObservableObject
 			if (Set(ref _cameraType,value))
 				_cameraTypeChanged?.Invoke(this, value);
 		}
+	}
+
+	/// <summary>
+	/// Subscribes to camera type changes.
+	/// </summary>
+	public void jq(EventHandler<string> handler) => _cameraTypeChanged += handler;
+
+	/// <summary>
+	/// The found cameras are copied into Cameras, then the label is re-evaluated.
+	/// </summary>
+	private void UpdateFromConnection(object sender, NotifyCollectionChangedEventArgs e)
+	{
+		_dispatcher.Invoke(() =>
+		{
+			Cameras.Clear();
+			foreach (var camera in _discovery.Cameras.ToList()) Cameras.Add(camera);
+		});
+		UpdateFromConnection(sender, _comm.IsConnected);
+	}
+
+	/// <summary>
+	/// The label is the type of the discovered camera at the connected address; it falls back to
+	/// the default name while disconnected or when that camera is not listed or its type unknown.
+	/// </summary>
+	private void UpdateFromConnection(object sender, bool isConnected)
+	{
+		var address = (_comm.Address as EthernetAddress)?.Address;
+		var camera = isConnected && address != null ? _discovery.Cameras.FirstOrDefault(c => Equals(c.TCPAddress?.Address, address)) : null;
+		var type = camera == null || camera.CameraType == SoldeNiaTools.Enums.CameraType.NONE ? SoldeNiaTools.SoldeNiaLive.df.CAMERA_NAME : camera.CameraType.ToString();
+		_dispatcher.Invoke(() => CameraType = type);
 	}
 }

@@ -140,12 +140,53 @@ public sealed partial class CameraViewModel : ObservableObject, INotifier
     public event EventHandler<string> VideoSaved;
 
     public event EventHandler<string> StatusReceived;
+
+    /// <summary>
+    /// Subscribes to <see cref="ShutdownRequested"/>.
+    /// </summary>
+    public void ats(EventHandler handler) => ShutdownRequested += handler;
+
+    /// <summary>
+    /// Subscribes to <see cref="RecordingStateChanged"/>.
+    /// </summary>
+    public void ats(EventHandler<bool?> handler) => RecordingStateChanged += handler;
+
+    /// <summary>
+    /// Subscribes to both saved-media events, so the handler hears of every picture and video.
+    /// </summary>
+    public void ats(EventHandler<string> handler)
+    {
+        PictureSaved += handler;
+        VideoSaved += handler;
+    }
+
+    /// <summary>
+    /// Removes a handler that <see cref="ats(EventHandler{string})"/> added.
+    /// </summary>
+    public void atu(EventHandler<string> handler)
+    {
+        PictureSaved -= handler;
+        VideoSaved -= handler;
+    }
     #endregion
 
     #region Properties
     public string AEState { get => _aEState; set => Set(() => AEState, ref _aEState, value); }
 
     public bool AltimeterFeatureToggle { get; }
+
+    /// <summary>
+    /// Exposure compensation applies in auto exposure, and only once the camera has reported
+    /// its bounds.
+    /// </summary>
+    public bool CanUpdateExposure => IsAutoExposure == true && MinExposureValue < MaxExposureValue;
+
+    /// <summary>
+    /// ISO and shutter are set by hand only while auto exposure is off.
+    /// </summary>
+    public bool CanUpdateISO => IsAutoExposure == false && ISOValues.Count > 0;
+
+    public bool CanUpdateShutter => IsAutoExposure == false && ShutterSpeeds.Count > 0;
 
     public double Altitude { get => _altitude; set => Set(() => Altitude, ref _altitude, value); }
 
@@ -559,5 +600,173 @@ public sealed partial class CameraViewModel : ObservableObject, INotifier
     {
         await _communicator.SendAsync((CommunicationData)ResourceStrings.Get(222078683));
     }
+
+    /// <summary>
+    /// The property setter fills the properties from the same "Name=Value" lines; here each
+    /// value is also kept in State, and the lines that report an outcome raise their events.
+    /// </summary>
+    private void Communicator_DataReceived(object sender, string data)
+    {
+        var split = data?.IndexOf('=') ?? -1;
+        if (split <= 0) return;
+        var name = data.Substring(0, split).Trim();
+        var value = data.Substring(split + 1).Trim();
+        _dispatcher.Invoke(() => State[name] = value);
+        if (name == nameof(LastPictureSaved)) PictureSaved?.Invoke(this, value);
+        else if (name == nameof(LastVideoSaved)) VideoSaved?.Invoke(this, value);
+        else if (name == nameof(IsRecording)) RecordingStateChanged?.Invoke(this, bool.TryParse(value, out var recording) ? recording : null);
+        else if (name == nameof(IsPoweringDown) && bool.TryParse(value, out var poweringDown) && poweringDown) ShutdownRequested?.Invoke(this, EventArgs.Empty);
+        StatusReceived?.Invoke(this, data);
+    }
+
+    private void Communicator_IsSendingChanged(object sender, bool isSending) => IsSending = isSending;
+
+    /// <summary>
+    /// The generation follows the versions the camera reports, so a new generation is when all
+    /// three values the version check waits for may be known.
+    /// </summary>
+    private async void Communicator_IsSendingChanged(object sender, string generation) => await CheckVersionAsync();
+
+    /// <summary>
+    /// The legacy generation is checked on the app version only, against the required version;
+    /// a ROM version that fails to parse still counts as outdated. A camera app newer than this
+    /// program's own title version is reported as a warning.
+    /// </summary>
+    private void CheckLegacyVersions(SubCVersion app, SubCVersion rom, SubCVersion requiredApp, SubCVersion titleVersion)
+    {
+        if (app is null || rom is null || requiredApp > app)
+        {
+            if (_dialogService.ShowDialog(ResourceStrings.Get(222080765), ResourceStrings.Get(222080535), MessageBoxButton.YesNo) == MessageBoxResult.Yes)
+            {
+                Process.Start(ResourceStrings.Get(222081017), ResourceStrings.Get(222080903));
+            }
+        }
+        else if (titleVersion is not null && app > titleVersion)
+        {
+            Notify?.Invoke(this, new NotifyEventArgs($"Camera app {AppVersion} is newer than this program.", MessageTypes.Warning));
+        }
+    }
+
+    /// <summary>
+    /// A still is estimated from its pixel count ("12MP" or "4000x3000"): 2 bytes a pixel for
+    /// Raw, and up to 4 bits a pixel at JPEG quality 100 otherwise. One minute of video at the
+    /// bit rate (bits per second) is kept free, so stills never take the room a recording needs.
+    /// Without a resolution the count is empty.
+    /// </summary>
+    private void UpdateStillsRemaining()
+    {
+        var sizes = Regex.Matches(JPEGResolution ?? string.Empty, @"\d+").Cast<Match>().Select(m => double.Parse(m.Value)).ToArray();
+        var pixels = sizes.Length > 1 ? sizes[0] * sizes[1] : sizes.Length == 1 ? sizes[0] * 1e6 : 0;
+        var bytesPerStill = pixels * (ImageFormat?.StartsWith("Raw") == true ? 2 : JPEGQuality / 200.0);
+        if (bytesPerStill <= 0)
+        {
+            StillsRemaining = string.Empty;
+            return;
+        }
+        var freeBytes = DiskSpaceRemainingGB * 1e9 - BitRate / 8.0 * 60;
+        StillsRemaining = Math.Max(0, Math.Floor(freeBytes / bytesPerStill)).ToString(System.Globalization.CultureInfo.InvariantCulture);
+    }
+
+    private async Task ExposureDown()
+    {
+        ExposureValue = Math.Max(MinExposureValue, ExposureValue - 1);
+        await _communicator.SendAsync($"{nameof(ExposureValue)}={ExposureValue}");
+    }
+
+    private void ExposureUp()
+    {
+        ExposureValue = Math.Min(MaxExposureValue, ExposureValue + 1);
+        _communicator.SendAsync($"{nameof(ExposureValue)}={ExposureValue}");
+    }
+
+    private void SetExposure(bool auto)
+    {
+        IsAutoExposure = auto;
+        _communicator.SendAsync($"{nameof(IsAutoExposure)}={auto}");
+    }
+
+    private void SetExposure(int value)
+    {
+        ExposureValue = value;
+        _communicator.SendAsync($"{nameof(ExposureValue)}={value}");
+    }
+
+    /// <summary>
+    /// Steps to the next lower listed ISO; at the lowest it stays.
+    /// </summary>
+    private void IsoDown()
+    {
+        ISO = ISOValues.Where(v => v < ISO).DefaultIfEmpty(ISO).Max();
+        UpdateISO();
+    }
+
+    private void IsoUp()
+    {
+        ISO = ISOValues.Where(v => v > ISO).DefaultIfEmpty(ISO).Min();
+        UpdateISO();
+    }
+
+    private void UpdateISO() => _communicator.SendAsync($"{nameof(ISO)}={ISO}");
+
+    /// <summary>
+    /// Down is the next longer listed exposure time (smaller denominator), up the next shorter.
+    /// Reported shutter bounds (nanoseconds) leave out the speeds outside them. The camera gets
+    /// the time in nanoseconds, as it reports it.
+    /// </summary>
+    private void ShutterDown() => StepShutter(false);
+
+    private void ShutterUp() => StepShutter(true);
+
+    private void StepShutter(bool faster)
+    {
+        var current = ShutterSpeed?.Denominator ?? 0;
+        var allowed = ShutterSpeeds.Select(f => f.Denominator)
+            .Where(d => MaxShutter <= MinShutter || (1e9 / d >= MinShutter && 1e9 / d <= MaxShutter));
+        var next = faster ? allowed.Where(d => d > current).DefaultIfEmpty().Min() : allowed.Where(d => d < current).DefaultIfEmpty().Max();
+        if (next <= 0) return;
+        ShutterSpeed = new Fraction(1, next);
+        _communicator.SendAsync($"{nameof(ShutterSpeed)}={1_000_000_000 / next}");
+    }
+
+    private void RaiseUpdateCmds()
+    {
+        ShutterUpCmd.RaiseCanExecuteChanged();
+        ShutterDownCmd.RaiseCanExecuteChanged();
+        ISOUpCmd.RaiseCanExecuteChanged();
+        ISODownCmd.RaiseCanExecuteChanged();
+        ExposureUpCmd.RaiseCanExecuteChanged();
+        ExposureDownCmd.RaiseCanExecuteChanged();
+    }
+
+    /// <summary>
+    /// "True" or "False" starts or stops recording; any other argument toggles it. The state is
+    /// unknown (null) until the camera reports it, which also disables recording meanwhile.
+    /// </summary>
+    private void RecordToggle(string arg)
+    {
+        var record = bool.TryParse(arg, out var start) ? start : IsRecording != true;
+        IsRecording = null;
+        _communicator.SendAsync($"{nameof(IsRecording)}={record}");
+    }
+
+    private void Send(string cmd)
+    {
+        if (string.IsNullOrEmpty(cmd)) return;
+        _communicator.SendAsync(cmd);
+    }
+
+    /// <summary>
+    /// Bursting becomes still mode and anything else (still or unknown) becomes bursting.
+    /// </summary>
+    private async Task ToggleBurstStill()
+    {
+        IsBursting = IsBursting != true;
+        await _communicator.SendAsync($"{nameof(IsBursting)}={IsBursting}");
+    }
+
+    /// <summary>
+    /// Applies the zoom, which ZoomLevel keeps within 1 to 10, on the camera.
+    /// </summary>
+    private void RaiseCanExecuteChanged() => _communicator.SendAsync($"{nameof(ZoomLevel)}={ZoomLevel.ToString(System.Globalization.CultureInfo.InvariantCulture)}");
     #endregion
 }

@@ -62,4 +62,16 @@ public sealed partial class ChannelViewModel : ObservableObject
     public RelayCommand OnCmd => _onCmd ??= new RelayCommand(On, () => !IsOn);
 
     #endregion Properties
+
+    #region Methods
+
+    /// <summary>
+    /// Asks the camera to switch this channel; IsOn follows when the camera reports
+    /// IsOn{Id}, which the property setter routes to this channel.
+    /// </summary>
+    private async void Off() => await _commun.SendAsync($"{nameof(IsOn)}{_id}={false}");
+
+    private async void On() => await _commun.SendAsync($"{nameof(IsOn)}{_id}={true}");
+
+    #endregion Methods
 }

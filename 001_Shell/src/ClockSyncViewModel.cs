@@ -58,6 +58,26 @@ public sealed partial class ClockSyncViewModel : ObservableObject
     }
 
     /// <summary>
+    /// Fills TimeZones with the PC's zones, id to display name.
+    /// </summary>
+    private void Initialize()
+    {
+        foreach (var zone in TimeZoneInfo.GetSystemTimeZones())
+        {
+            _timeZones.Add(zone.Id, zone.DisplayName);
+        }
+    }
+
+    private void Communicator_Notify(object? sender, SoldeNiaTools.Messaging.Models.NotifyEventArgs e)
+        => Console.WriteLine($@"{sender} says {e}");
+
+    /// <summary>
+    /// The PC's clock or zone changed: the cached local zone is dropped, so the next
+    /// "local" zone sent is the new one.
+    /// </summary>
+    private void SystemEvents_TimeChanged(object? sender, EventArgs e) => TimeZoneInfo.ClearCachedData();
+
+    /// <summary>
     /// Gets or sets the <see cref="RayfinClockMode"/>
     /// </summary>
     [Converter(typeof(StringToRayfinClockMode))]
@@ -162,6 +182,25 @@ public sealed partial class ClockSyncViewModel : ObservableObject
         set => Set(ref _tzToSet, value);
     }
 
+    private async void EnableNtp()
+    {
+        await _communicator.SendAsync("Clock/ntpServer=" + NtpServer);
+        await _communicator.SendAsync("Clock/mode=" + ClockModeToSet);
+    }
+
+    /// <summary>
+    /// Sends the PC's local time.
+    /// </summary>
+    private async void SetTime()
+        => await _communicator.SendAsync("Clock/time=" + DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss", System.Globalization.CultureInfo.InvariantCulture));
+
+    /// <summary>
+    /// With no zone chosen the key is null, and SendTimeZone sends the PC's own zone.
+    /// </summary>
+    private void SetTimeZone() => SendTimeZone(TimeZoneToSet.Key);
+
+    private static string GetLocalTimeZone() => TimeZoneInfo.Local.Id;
+
     private async void SendTimeZone(string zone)
     {
         // Null, empty or "Local" means the PC's own zone; if GetLocalTimeZone gives null or empty,
@@ -180,6 +219,8 @@ public sealed partial class ClockSyncViewModel : ObservableObject
             await _communicator.SendAsync("Clock/timezone=" + zone);
         }
     }
+
+    private void DriftThresholdChanged() => SendDrift(NtpClockDriftThreshold);
 
     /// <summary>
     /// A drift of 500 sends "Clock/driftThreshold=500"; as async void, failures are not returned to

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.CommandWpf;
@@ -58,4 +59,21 @@ public sealed partial class CommunicatorSelectionViewModel : ObservableObject, I
 
     public RelayCommand SelectionChangedCmd
         => _selectionChangedCmd ?? (_selectionChangedCmd = new RelayCommand(SelectionChanged));
+
+    /// <summary>
+    /// A link that connects becomes the chosen one, so the panels follow the link the user just
+    /// opened; every change is reported.
+    /// </summary>
+    private void Communicator_IsConnectedChanged(object sender, bool isConnected)
+    {
+        var index = Communicators.ToList().IndexOf(sender as ICommunicator);
+        if (isConnected && index >= 0 && index != SelectedIndex)
+        {
+            SelectedIndex = index;
+            SelectionChanged();
+        }
+        Notify?.Invoke(this, new NotifyEventArgs($"{sender} {(isConnected ? "connected" : "disconnected")}", MessageTypes.Information));
+    }
+
+    private void SelectionChanged() => Communicator.Select(SelectedIndex);
 }

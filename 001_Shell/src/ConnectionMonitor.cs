@@ -18,4 +18,27 @@ public sealed partial class ConnectionMonitor
         primaryCommunicator.IsConnectedChanged += OnConnectionChanged;
         notifier.Notify += OnNotify;
     }
+
+    /// <summary>
+    /// The primary link's state is reported over the secondary link, as a "Name=value" line.
+    /// </summary>
+    private void OnConnectionChanged(object sender, bool isConnected)
+    {
+        if (_secondaryCommunicator.IsConnected)
+        {
+            _secondaryCommunicator.SendAsync($"IsConnected={isConnected}");
+        }
+    }
+
+    /// <summary>
+    /// Relayed messages go out over the secondary link while it is open; otherwise they are
+    /// dropped.
+    /// </summary>
+    private void OnNotify(object sender, NotifyEventArgs e)
+    {
+        if (_secondaryCommunicator.IsConnected)
+        {
+            _secondaryCommunicator.SendAsync(e.Message);
+        }
+    }
 }

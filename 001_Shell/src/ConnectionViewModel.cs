@@ -1,6 +1,8 @@
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.CommandWpf;
+using SoldeNiaTools.Communicators;
 using SoldeNiaTools.Communicators.Interfaces;
+using SoldeNiaTools.Models;
 using SoldeNiaTools.Settings;
 using SoldeNiaTools.Settings.Interfaces;
 
@@ -58,4 +60,29 @@ public sealed partial class ConnectionViewModel : ObservableObject
     }
 
     #endregion Properties
+
+    #region Methods
+
+    /// <summary>
+    /// The commands re-query through WPF; the report comes on the link's thread.
+    /// </summary>
+    private void OnIsConnectedChanged(object sender, bool isConnected) => IsConnected = isConnected;
+
+    private bool CanConnect() => !IsConnected && !string.IsNullOrEmpty(Address);
+
+    /// <summary>
+    /// The address is "IP:port"; text that does not parse is left alone.
+    /// </summary>
+    private async void Connect()
+    {
+        var parts = Address?.Split(':');
+        if (parts?.Length != 2 || !System.Net.IPAddress.TryParse(parts[0], out var ip) || !int.TryParse(parts[1], out var port)) return;
+        await ((SubCUDP)_communicator).ConnectAsync(new EthernetAddress(ip, port, string.Empty));
+    }
+
+    private bool CanDisconnect() => IsConnected;
+
+    private async void Disconnect() => await _communicator.DisconnectAsync();
+
+    #endregion Methods
 }

@@ -189,6 +189,30 @@ public sealed partial class DeviceStatusViewModel : ObservableObject
     public float Wattage { get { return _Wattage; } set { Set(ref _Wattage, value); } }    
     #endregion
 
+    /// <summary>
+    /// Each connect starts the storage-key query; it runs in the background.
+    /// </summary>
+    private void Communicator_IsConnectedChanged(object? sender, bool isConnected)
+    {
+        if (isConnected)
+        {
+            _ = GetRomVersionAsync();
+        }
+    }
+
+    /// <summary>
+    /// The values themselves arrive through the property setter; this records which device
+    /// address they come from.
+    /// </summary>
+    private void Communicator_DataReceived(object? sender, string data) => Address = _Communicator.Address?.ToString();
+
+    private void NetworkChange_NetworkAvailabilityChanged(object? sender, NetworkAvailabilityEventArgs e)
+    {
+        IsOnline = e.IsAvailable;
+        // HasNetworkAccess has no setter, so its readers are told here.
+        RaisePropertyChanged(nameof(HasNetworkAccess));
+    }
+
     private async Task GetRomVersionAsync()
     {
         // Waits 5 s before querying the registry.

@@ -27,6 +27,18 @@ public sealed partial class EventLogViewModel
 	}
 
 	//PRIVATE METHODS
+	/// <summary>
+	/// On connect the camera is asked for its project name and folder.
+	/// </summary>
+	private async void OnIsConnectedChanged(object? sender, bool isConnected)
+	{
+		if (!isConnected)
+			return;
+
+		await _communicator.SendAsync("PTname?");
+		await _communicator.SendAsync("PTdir?");
+	}
+
 	private async void SetProjNameAsync()
 	{
 		// The value is sent exactly as typed, with no encoding.

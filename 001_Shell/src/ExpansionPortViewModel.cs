@@ -43,4 +43,9 @@ public sealed partial class ExpansionPortViewModel : GalaSoft.MvvmLight.Observab
 	/// Refreshes the expansion port
 	/// </summary>
 	public RelayCommand RefreshCmd => _refreshCmd ?? (_refreshCmd = new RelayCommand(Refresh));
+
+	/// <summary>
+	/// Asks the port for its device; the answer sets ExpansionPortType through the property setter.
+	/// </summary>
+	private async void Refresh() => await _comm.SendAsync($"{nameof(ExpansionPortType)}?");
 }

@@ -114,4 +114,20 @@ public sealed partial class FocusViewModel : ObservableObject
     {
         await _communicator.SendAsync("/Device/{RayProductName}/Media/Operation.trans_zoom");
     }
+
+    /// <summary>
+    /// Clears the last state, so the camera's next "completed" counts as a change, then starts
+    /// auto focus; a given argument goes along as its value.
+    /// </summary>
+    private async void AutoFocus(string arg)
+    {
+        AutoFocusState = null;
+        await _communicator.SendAsync("/Device/{RayProductName}/Media/Operation.auto_focus" + (arg == null ? string.Empty : "=" + arg));
+    }
+
+    private async void ToggleFocus(bool isManual)
+    {
+        IsManualFocus = isManual;
+        await _communicator.SendAsync("/Device/{RayProductName}/Media/Operation.focus_mode=" + (isManual ? "manual" : "auto"));
+    }
 }

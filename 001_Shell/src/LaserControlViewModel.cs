@@ -120,4 +120,26 @@ public sealed partial class LaserControlViewModel : GalaSoft.MvvmLight.Observabl
 	public RelayCommand<string> SendCmd => _sendCmd ??
 					(_sendCmd = new RelayCommand<string>(Send));
 
+	private async void LaserOff()
+	{
+		IsLaserOn = false;
+		await _comm.SendAsync($"{nameof(IsLaserOn)}={false}");
+	}
+
+	private async void LaserOn()
+	{
+		IsLaserOn = true;
+		await _comm.SendAsync($"{nameof(IsLaserOn)}={true}");
+	}
+
+	private async void ToggleInvertTtl()
+	{
+		InvertTtl = !InvertTtl;
+		await _comm.SendAsync($"{nameof(InvertTtl)}={InvertTtl}");
+	}
+
+	private async void SetLaserBrightness() => await _comm.SendAsync($"{nameof(LaserBrightness)}={LaserBrightness}");
+
+	private async void Send(string command) => await _comm.SendAsync(command);
+
 }

@@ -12,7 +12,7 @@ public sealed partial class CameraInfoViewModel : ObservableObject
     /// <summary>
     /// Raised only when the value actually changes, because Set returns false for an equal value.
     /// </summary>
-    private EventHandler<string> CameraGenerationChanged;
+    public event EventHandler<string> CameraGenerationChanged;
 
     public CameraInfoViewModel(ICommunicator communicator)
     {
@@ -59,6 +59,28 @@ public sealed partial class CameraInfoViewModel : ObservableObject
         }
     }
 
+    /// <summary>
+    /// A dropped link forgets both versions and the generation, so the next camera starts fresh.
+    /// </summary>
+    private void Communicator_IsConnectedChanged(object sender, bool isConnected)
+    {
+        if (isConnected) return;
+        Version = string.Empty;
+        RomVersion = string.Empty;
+        CameraGeneration = string.Empty;
+    }
+
+    /// <summary>
+    /// A null argument stands for the unchanged value. The generation is the leading number of the
+    /// ROM version, which belongs to the hardware, or of the app version while no ROM version is
+    /// known: ROM "7.1.2" gives "7". With neither version it is empty.
+    /// </summary>
+    private void UpdateCameraGeneration(string version, string romVersion)
+    {
+        var source = string.IsNullOrEmpty(romVersion ?? RomVersion) ? version ?? Version : romVersion ?? RomVersion;
+        var major = System.Text.RegularExpressions.Regex.Match(source ?? string.Empty, @"\d+");
+        CameraGeneration = major.Success ? major.Value : string.Empty;
+    }
 }
 
 public sealed class LoggingViewModel : ObservableObject

@@ -81,4 +81,28 @@ public sealed partial class NasSettingsViewModel
 	public RelayCommand ToggleConnectionCmd => _toggleConnectionCmd ??= new RelayCommand(ToggleConnection);
 
 	public RelayCommand UsernameCmd => _usernameCmd ??= new RelayCommand(SetUsername);
+
+	//PRIVATE METHODS
+	private async void SetIpAsync() => await _communicator.SendAsync($"{nameof(NasIP)}={NasIP}");
+
+	private async void SetMntAsync() => await _communicator.SendAsync($"{nameof(NasPath)}={NasPath}");
+
+	private async void SetProtocol() => await _communicator.SendAsync($"{nameof(NasProtocol)}={NasProtocol}");
+
+	private async void SetSecurity() => await _communicator.SendAsync($"{nameof(NasSecurity)}={NasSecurity}");
+
+	private async void SetPassword() => await _communicator.SendAsync($"{nameof(NasPassword)}={NasPassword}");
+
+	private async void SetUsername() => await _communicator.SendAsync($"{nameof(NasUsername)}={NasUsername}");
+
+	/// <summary>
+	/// Mounts when not mounted, otherwise unmounts; the status shows the step until the camera
+	/// reports NasStatus.
+	/// </summary>
+	private async void ToggleConnection()
+	{
+		var mount = NasStatus == "Not Mounted";
+		NasStatus = mount ? "Mounting" : "Unmounting";
+		await _communicator.SendAsync($"NasMount={mount}");
+	}
 }

@@ -47,4 +47,25 @@ public sealed partial class PanTiltControlViewModel
 	public RelayCommand<int> TiltGotoCmd => _tiltGotoCmd ??= new RelayCommand<int>(TiltGoto);
 
 	public RelayCommand TiltUpCmd => _tiltUpCmd ??= new RelayCommand(TiltUp);
+
+	//PRIVATE METHODS
+	// Go-to commands set the axis to an angle; the camera's "Pan=angle"/"Tilt=angle" reply updates the
+	// properties. Moves run until a stop.
+	private async void PanGoto(int angle) => await _communicator.SendAsync($"{nameof(Pan)}={angle}");
+
+	private async void PanLeft() => await _communicator.SendAsync(nameof(PanLeft));
+
+	private async void PanRight() => await _communicator.SendAsync(nameof(PanRight));
+
+	private async void Stop() => await _communicator.SendAsync(nameof(Stop));
+
+	private async void StopPan() => await _communicator.SendAsync(nameof(StopPan));
+
+	private async void StopTilt() => await _communicator.SendAsync(nameof(StopTilt));
+
+	private async void TiltDown() => await _communicator.SendAsync(nameof(TiltDown));
+
+	private async void TiltGoto(int angle) => await _communicator.SendAsync($"{nameof(Tilt)}={angle}");
+
+	private async void TiltUp() => await _communicator.SendAsync(nameof(TiltUp));
 }

@@ -1,6 +1,7 @@
 using SoldeNiaTools.Settings;
 using System;
 using System.Collections.Generic;
+using System.Threading.Tasks;
 
 public sealed partial class PanTiltSettings
 	: SoldeNiaTools.Extras.Settings.SavableObject
@@ -50,6 +51,18 @@ public sealed partial class PanTiltSettings
 		// Not awaited, so the constructor returns before saved values are applied.
 		LoadSettingsAsync();
 	}
+
+	/// <summary>
+	/// Raised with the head's state when PTConnected changes.
+	/// </summary>
+	public event EventHandler<bool> ConnectionChanged { add => _connectedChanged += value; remove => _connectedChanged -= value; }
+
+	/// <summary>
+	/// Raised with the new pan position, as SendCommand gives it.
+	/// </summary>
+	public event EventHandler<double> PanAngleChanged { add => _panPositionChanged += value; remove => _panPositionChanged -= value; }
+
+	public event EventHandler<double> TiltAngleChanged { add => _tiltPositionChanged += value; remove => _tiltPositionChanged -= value; }
 
 	public SoldeNiaTools.Communicators.Interfaces.ICommunicator Communicator
 	{
@@ -268,5 +281,123 @@ public sealed partial class PanTiltSettings
 				Set(ref _tiltROT, value);
 			}
 		}
+	}
+
+	/// <summary>
+	/// Degrees as the head's sub-units: 1 to 359 degrees map onto 8 to 954 on either axis.
+	/// </summary>
+	public int ConvertAngleToSubUnits(double angle, string axis) => (int)Math.Round(8 + (angle - 1) * (954 - 8) / (359 - 1));
+
+	/// <summary>
+	/// A value as a command field of the given width, zero-padded ("008").
+	/// </summary>
+	public string SendCommand(int value, int width) => value.ToString().PadLeft(width, '0');
+
+	/// <summary>
+	/// A position as the key's command carries it: in whole units.
+	/// </summary>
+	public double SendCommand(double value, string key) => Math.Round(value, MidpointRounding.AwayFromZero);
+
+	/// <summary>
+	/// A dropped link marks the head disconnected and ends the waits for its replies; a link that
+	/// comes back asks the head again while ShouldConnect is on.
+	/// </summary>
+	private void OnIsConnectedChanged(object sender, bool isConnected)
+	{
+		if (isConnected)
+		{
+			if (ShouldConnect)
+			{
+				Reconnect();
+			}
+
+			return;
+		}
+
+		lock (_lock)
+		{
+			_handlers.ForEach(h => Communicator.DataReceived -= h);
+			_handlers.Clear();
+		}
+
+		_dispatcher.Invoke(() => PTConnected = false);
+	}
+
+	/// <summary>
+	/// Asks the head again when it is not connected or has sent nothing for a whole interval.
+	/// </summary>
+	private void OnTimerTick(object sender, EventArgs e)
+	{
+		if (!PTConnected || DateTime.Now - _lastMessage >= _connectionTimer.Interval)
+		{
+			Reconnect();
+		}
+	}
+
+	/// <summary>
+	/// Asks the head for its config; it counts as connected when it answers. A link that is down is
+	/// opened first only when ForceConnection is on.
+	/// </summary>
+	private async Task Reconnect()
+	{
+		if (!Communicator.IsConnected && ForceConnection)
+		{
+			await Communicator.ConnectAsync();
+		}
+
+		var answered = await SendRepeated("Config", "Config?", Communicator, null);
+		_dispatcher.Invoke(() => PTConnected = answered);
+	}
+
+	/// <summary>
+	/// Sends the message up to three times, waiting half a second each time, until a reply that
+	/// starts with the key arrives; true when it did. The reply is handed to onReply.
+	/// </summary>
+	private async Task<bool> SendRepeated(string key, string message, SoldeNiaTools.Communicators.Interfaces.ICommunicator com, Action<string>? onReply = null)
+	{
+		if (com?.IsConnected != true)
+		{
+			return false;
+		}
+
+		var reply = new TaskCompletionSource<string>();
+		EventHandler<string> handler = (_, data) =>
+		{
+			if (data.StartsWith(key, StringComparison.Ordinal))
+			{
+				reply.TrySetResult(data);
+			}
+		};
+		lock (_lock)
+		{
+			_handlers.Add(handler);
+		}
+
+		com.DataReceived += handler;
+		try
+		{
+			for (var i = 0; i < 3 && !reply.Task.IsCompleted; i++)
+			{
+				await com.SendAsync(message);
+				await Task.WhenAny(reply.Task, Task.Delay(500));
+			}
+		}
+		finally
+		{
+			com.DataReceived -= handler;
+			lock (_lock)
+			{
+				_handlers.Remove(handler);
+			}
+		}
+
+		if (!reply.Task.IsCompleted)
+		{
+			return false;
+		}
+
+		_lastMessage = DateTime.Now;
+		onReply?.Invoke(reply.Task.Result);
+		return true;
 	}
 }

@@ -154,8 +154,7 @@ public sealed partial class PanTiltViewModel : ObservableObject, SoldeNiaTools.M
         {
             if (Set(nameof(TiltMaxROT), ref _TiltMaxROT, value))
             {
-                // This writes PanTilt.PanMaxROT, the same target as the PanMaxROT setter.
-                PanTilt.PanMaxROT = value;
+                PanTilt.TiltMaxROT = value;
             }
         }
     }
@@ -189,9 +188,8 @@ public sealed partial class PanTiltViewModel : ObservableObject, SoldeNiaTools.M
             if (Set(nameof(TiltROT), ref TiltRotCache, value))
             {
                 PanTilt.TiltROT = value;
-                // This assigns TiltMaxROT to itself, so Set reports no change and PanTilt is not
-                // updated here.
-                TiltMaxROT = TiltMaxROT;
+                // Pulls the maximum back from PanTilt, as PanROT does for the pan pair.
+                TiltMaxROT = PanTilt.TiltMaxROT;
             }
         }
     }
@@ -374,4 +372,116 @@ public sealed partial class PanTiltViewModel : ObservableObject, SoldeNiaTools.M
 
         Console.WriteLine(ResourceStrings.Get(222080171));
     }
+
+    private void Connect() => PanTilt.ShouldConnect = true;
+
+    private bool CanConnect() => !PTConnected;
+
+    /// <summary>
+    /// Sends the Target axis ("Pan"/"Tilt") to a position in degrees: its initial and the
+    /// position in sub-units ("P481"). The position is then reported through PanTilt.
+    /// </summary>
+    private void Goto(int position)
+    {
+        PanTilt.State = MotionState.GoingTo;
+        SendCharacter(Target.Substring(0, 1) + PanTilt.SendCommand(PanTilt.ConvertAngleToSubUnits(position, Target), 3));
+        if (Target == "Pan")
+        {
+            PanTilt.PanPosition = position;
+        }
+        else
+        {
+            PanTilt.TiltPosition = position;
+        }
+
+        ClickCooldown();
+    }
+
+    private bool IsPTConnected(int c) => PTConnected;
+
+    /// <summary>
+    /// A move runs at the axis speed until a stop: a letter for the direction and the speed
+    /// ("L30").
+    /// </summary>
+    private void Move(MotionState state, string direction, int speed)
+    {
+        PanTilt.State = state;
+        SendCharacter(direction + PanTilt.SendCommand(speed, 2));
+        ButtonCooldown();
+    }
+
+    private void PanLeft() => Move(MotionState.PanLeft, "L", PanROT);
+
+    private bool CanPanLeft() => PTConnected && CanClick;
+
+    private void PanRight() => Move(MotionState.PanRight, "R", PanROT);
+
+    private bool CanPanRight() => PTConnected && CanClick;
+
+    private void TiltDown() => Move(MotionState.TiltDown, "D", TiltROT);
+
+    private bool CanTiltDown() => PTConnected && CanClick;
+
+    private void TiltUp() => Move(MotionState.TiltUp, "U", TiltROT);
+
+    private bool CanTiltUp() => PTConnected && CanClick;
+
+    /// <summary>
+    /// Stops are allowed during the click cooldown.
+    /// </summary>
+    private void StopPT()
+    {
+        PanTilt.State = MotionState.Stopped;
+        SendCharacter("S");
+    }
+
+    private bool CanStop() => PTConnected;
+
+    private void StopPan()
+    {
+        if (PanTilt.State == MotionState.PanLeft || PanTilt.State == MotionState.PanRight)
+        {
+            PanTilt.State = MotionState.Stopped;
+        }
+
+        SendCharacter("SP");
+    }
+
+    private bool CanStopPan() => PTConnected;
+
+    private void StopTilt()
+    {
+        if (PanTilt.State == MotionState.TiltUp || PanTilt.State == MotionState.TiltDown)
+        {
+            PanTilt.State = MotionState.Stopped;
+        }
+
+        SendCharacter("ST");
+    }
+
+    private bool CanStopTilt() => PTConnected;
+
+    /// <summary>
+    /// Back to the default limits (1 to 359 degrees on both axes), speeds and stop interval.
+    /// </summary>
+    private void ResetPTSettings()
+    {
+        PanMaxAngle = 359;
+        PanMinAngle = 1;
+        TiltMaxAngle = 359;
+        TiltMinAngle = 1;
+        PanROT = 30;
+        TiltROT = 30;
+        StopInterval = 500;
+    }
+
+    private void Pt_PanAngleChanged(object sender, double angle) => PanPosition = angle;
+
+    private void Pt_TiltAngleChanged(object sender, double angle) => TiltPosition = angle;
+
+    private void Pt_ConnectionChanged(object sender, bool connected) => PTConnected = connected;
+
+    private void Log(string message) => Console.WriteLine(message);
+
+    private void OnNotify(string message, MessageTypes type) => Notify?.Invoke(this, new NotifyEventArgs(message, type));
 }

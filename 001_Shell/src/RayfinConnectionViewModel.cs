@@ -24,6 +24,7 @@ public sealed partial class RayfinConnectionViewModel : ObservableObject
     private readonly ICommunicator communicator;
     private readonly ObservableCollection<Tuple<SerialAddress, string>> rayfinComPorts = new ObservableCollection<Tuple<SerialAddress, string>>();
     private bool? isConnected = false;
+    private DateTime lastReply = DateTime.Now;
 
     public RayfinConnectionViewModel(object owner, ICommunicator com, ISettingsService settings, IDialogService dialogService, IHelpService helpService, string title)
     {
@@ -107,5 +108,43 @@ public sealed partial class RayfinConnectionViewModel : ObservableObject
             // what it sees.
             rayfinDiscovered?.Invoke(this, rayfinComPorts);
         }
+    }
+
+    /// <summary>
+    /// Points the shared port at the chosen port and rate and opens it; an open link is closed
+    /// first.
+    /// </summary>
+    private async void ConnectToComm(CommunicatorAddress address)
+    {
+        if (!(address is SerialAddress serialAddress) || !(communicator is SoldeNiaObservableSerial serial)) return;
+        if (serial.IsConnected) await DisconnectAsync(serial);
+        serial.PortName = serialAddress.PortName;
+        serial.BaudRate = serialAddress.BaudRate;
+        await ConnectAsync(serial);
+    }
+
+    private void SearchForCamera() => RefreshPorts();
+
+    /// <summary>
+    /// Idle time is counted from the last reply, or from the connect.
+    /// </summary>
+    private void IdleTimer_Tick(object sender, EventArgs e) => LastMessage = DateTime.Now - lastReply;
+
+    private void Communicator_IsConnectedChanged(object sender, bool isConnected)
+    {
+        lastReply = DateTime.Now;
+        IsConnected = isConnected;
+    }
+
+    /// <summary>
+    /// Any reply restarts the idle time. A port probed by the search that answers is listed with
+    /// the rate it answered at and its reply, once per port and rate.
+    /// </summary>
+    private void DeviceResponseReceived(object sender, string data)
+    {
+        lastReply = DateTime.Now;
+        if (sender == communicator || !(sender is SoldeNiaObservableSerial port) || string.IsNullOrWhiteSpace(data)) return;
+        if (rayfinComPorts.Any(p => p.Item1.PortName == port.PortName && p.Item1.BaudRate == port.BaudRate)) return;
+        rayfinComPorts.Add(Tuple.Create(new SerialAddress(port.PortName, port.BaudRate), data.Trim()));
     }
 }

@@ -6,6 +6,7 @@ using SoldeNiaRayfinControl.Models;
 using SoldeNiaTools.Extras.Messaging.Interfaces;
 using SoldeNiaTools.Messaging.Interfaces;
 using SoldeNiaTools.Messaging.Models;
+using SoldeNiaTools.Models;
 using SoldeNiaTools.Settings;
 using SoldeNiaTools.Settings.Interfaces;
 
@@ -81,4 +82,47 @@ public sealed partial class RayfinSettingsViewModel : ObservableObject, INotifie
     public RelayCommand ReviewMediaCmd => _reviewMediaCmd ??= new RelayCommand(ReviewMedia);
 
     #endregion Properties
+
+    #region Methods
+
+    /// <summary>
+    /// The camera's settings are cleared only after the user confirms.
+    /// </summary>
+    private void ClearSettings()
+    {
+        if (_dialogService.ShowDialog("Clear all camera settings?", "Settings", System.Windows.MessageBoxButton.YesNo) == System.Windows.MessageBoxResult.Yes)
+        {
+            _communicator.SendAsync("RC=ClearSettings");
+        }
+    }
+
+    private void RebootRayfin() => _communicator.SendAsync("RC=Reboot");
+
+    private void RestartFileshare() => _communicator.SendAsync("RC=RestartFileshare");
+
+    /// <summary>
+    /// The stream is stopped, then started again once the stop is sent.
+    /// </summary>
+    private async void RestartStream()
+    {
+        await _communicator.SendAsync("Stop");
+        await _communicator.SendAsync("Start");
+    }
+
+    /// <summary>
+    /// Opens the camera's file share; nothing happens without a known address.
+    /// </summary>
+    private void ReviewMedia()
+    {
+        if (IPAddress == null) return;
+        System.Diagnostics.Process.Start("explorer.exe", $@"\\{IPAddress}");
+    }
+
+    /// <summary>
+    /// The address of the link while it is connected over Ethernet; null otherwise.
+    /// </summary>
+    private void OnCommunicatorOnIsConnectedChanged(object sender, bool isConnected)
+        => IPAddress = isConnected ? (_communicator.Address as EthernetAddress)?.Address : null;
+
+    #endregion Methods
 }

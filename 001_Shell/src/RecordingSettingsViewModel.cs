@@ -132,4 +132,78 @@ public sealed partial class RecordingSettingsViewModel : ObservableObject
     /// before any cleaning is done.
     /// </summary>
     public string VideosDirectory { get => videosDirectory; set => Set(ref videosDirectory, Paths.RemoveIllegalPathCharacters(value.Replace(@"/", string.Empty), Paths.FileSystem.Windows, true)); }
+
+    /// <summary>
+    /// On connect, asks the camera for every recording setting; its "Name=value" replies set them.
+    /// </summary>
+    private async void Communicator_IsConnectedChanged(object sender, bool isConnected)
+    {
+        if (!isConnected)
+        {
+            return;
+        }
+
+        foreach (var name in new[] { nameof(Encoders), nameof(Encoder), nameof(Preset), nameof(DiskSpaceRemainingGB), nameof(MaxFileDuration), nameof(MaxFileSize), nameof(VideosDirectory), nameof(VideoName) })
+        {
+            await Communicator.SendAsync(name + "?");
+        }
+    }
+
+    /// <summary>
+    /// Fills the encoder list from "Encoders=a,b"; the other replies are single values.
+    /// </summary>
+    private void Communicator_DataReceived(object sender, string data)
+    {
+        const string reply = nameof(Encoders) + "=";
+        if (!data.StartsWith(reply, StringComparison.Ordinal))
+        {
+            return;
+        }
+
+        var encoders = data.Substring(reply.Length).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+        dispatcher.Invoke(() =>
+        {
+            recordingInformation.Clear();
+            foreach (var e in encoders)
+            {
+                recordingInformation.Add(e.Trim());
+            }
+        });
+    }
+
+    /// <summary>
+    /// Recording time the free space holds at the preset's bitrate (4K 60 Mbit/s, HD 20, SD 5).
+    /// </summary>
+    private void UpdateFileCamera()
+    {
+        var mbitPerSecond = Preset switch { VideoFormat._360p60 => 60, VideoFormat._1080p30 => 20, _ => 5 };
+        var time = TimeSpan.FromSeconds(DiskSpaceRemainingGB * 8000 / mbitPerSecond);
+        RecordingTimeRemaining = $"{(int)time.TotalHours}:{time:mm\\:ss}";
+    }
+
+    private async void OnFileDurationChanged() => await Communicator.SendAsync($"{nameof(MaxFileDuration)}={MaxFileDuration}");
+
+    private async void OnFileSizeChanged() => await Communicator.SendAsync($"{nameof(MaxFileSize)}={MaxFileSize}");
+
+    private void OnQuality4K() => SetPreset(VideoFormat._360p60);
+
+    private void OnQualityHD() => SetPreset(VideoFormat._1080p30);
+
+    private void OnQualitySD() => SetPreset(VideoFormat._480p30);
+
+    private async void SetPreset(VideoFormat format)
+    {
+        Preset = format;
+        await Communicator.SendAsync($"{nameof(Preset)}={format}");
+    }
+
+    private async void OnSetVideosDirectory() => await Communicator.SendAsync($"{nameof(VideosDirectory)}={VideosDirectory}");
+
+    private async void OnVideoEncoderChanged(string encoder)
+    {
+        Encoder = encoder;
+        await Communicator.SendAsync($"{nameof(Encoder)}={encoder}");
+    }
+
+    private async void OnVideoNameChanged() => await Communicator.SendAsync($"{nameof(VideoName)}={VideoName}");
 }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Drawing;
 using Newtonsoft.Json.Linq;
 using SoldeNia.Extensions.Json;
@@ -95,4 +96,24 @@ public sealed partial class RtspStreamViewModel : ObservableObject
 	public RelayCommand MediumCmd => _mediumCmd ??= new RelayCommand(Medium);
 
 	private void Medium() => RtspResolution = SCConsts.Medium;
+
+	/// <summary>
+	/// A preset picks from the sequence of sizes: Low the lowest, Medium the middle one and High
+	/// the highest, each with its bitrate; then the quality is sent. Other names change nothing.
+	/// </summary>
+	private void SetQualityCommand(string preset)
+	{
+		int index, bitrate;
+		switch (preset)
+		{
+			case SCConsts.Low: index = 0; bitrate = 1000; break;
+			case SCConsts.Medium: index = ResSizes.Count / 2; bitrate = 4000; break;
+			case SCConsts.High: index = ResSizes.Count - 1; bitrate = 16000; break;
+			default: return;
+		}
+
+		SelectedResolution = ResSizes.ElementAt(index);
+		RtspBitrate = bitrate;
+		SetQuality();
+	}
 }

@@ -75,6 +75,10 @@ public sealed partial class ScriptEditorViewModel : ObservableObject
 	private RelayCommand<bool> _setExecuteOnStartCmd;
 	private RelayCommand _openScriptWindowCmd;
 	private string _loadedScriptText;
+	/// <summary>
+	/// Lines of the script being loaded, kept until the camera says it is loaded.
+	/// </summary>
+	private readonly System.Collections.Generic.List<string> _loadingLines = new System.Collections.Generic.List<string>();
 
 	public bool ExecuteOnStart
 	{
@@ -454,4 +458,65 @@ public sealed partial class ScriptEditorViewModel : ObservableObject
 	private bool CanExecuteScript() => true;
 	private bool CanLoadScript() => true;
 	private void OpenScriptWindow() => _scriptWindow.Show();
+
+	private void ReceiveHandler(object sender, bool isConnected)
+	{
+		if(isConnected)
+			HandleConnect();
+	}
+
+	/// <summary>
+	/// Camera replies: "available-scripts:a,b" lists the scripts, "script:text" is a line of the
+	/// script being loaded, "notify:Script Loaded" and "notify:Script Ended" end a load or a run.
+	/// </summary>
+	private void ReceiveHandler(object sender, string data)
+	{
+		var args = data.Split(new[] { ':' }, 2);
+		if(args.Length < 2) return;
+
+		switch(args[0])
+		{
+			case @"available-scripts":
+				var names = args[1].Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+				_dispatchers.Invoke(() =>
+				{
+					Scripts.Clear();
+					foreach(var name in names)
+						Scripts.Add(name.Trim());
+				});
+				break;
+			case @"script":
+				lock(_loadingLines) _loadingLines.Add(args[1]);
+				break;
+			case @"notify" when args[1] == @"Script Loaded":
+				lock(_loadingLines)
+				{
+					LoadedScriptText = string.Join("\n", _loadingLines);
+					_loadingLines.Clear();
+				}
+				ScriptLoaded?.Invoke(this, EventArgs.Empty);
+				break;
+			case @"notify" when args[1] == @"Script Ended":
+				IsScriptRunning = false;
+				ScriptEnded?.Invoke(this, EventArgs.Empty);
+				break;
+		}
+	}
+
+	/// <summary>
+	/// A newly selected script is loaded; while a script runs, its state is polled until it ends.
+	/// </summary>
+	private async void ReceiveHandler(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+	{
+		switch(e.PropertyName)
+		{
+			case nameof(SelectedScript) when !string.IsNullOrEmpty(SelectedScript):
+				LoadScript();
+				break;
+			case nameof(IsScriptRunning):
+				while(IsScriptRunning)
+					await PollUntilScriptEndAsync();
+				break;
+		}
+	}
 }

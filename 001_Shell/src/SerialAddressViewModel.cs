@@ -48,4 +48,63 @@ public sealed partial class SerialAddressViewModel
     /// Gets the command to remove an address from the <see cref="Addresses"/>.
     /// </summary>
     public RelayCommand<string>? RemoveAddressCmd => _removeAddressCmd ??= new RelayCommand<string>(RemoveAddress);
+
+    //PRIVATE METHODS
+    /// <summary>
+    /// Restores the saved addresses and, when there is a serial link to apply it to, the active one.
+    /// </summary>
+    private void LoadAddresses()
+    {
+        if (_settings.TryLoad(nameof(Addresses), out string saved))
+        {
+            _dispatcher.Invoke(() =>
+            {
+                _addresses.Clear();
+                foreach (var address in saved.Split(new[] { ',' }, System.StringSplitOptions.RemoveEmptyEntries))
+                {
+                    _addresses.Add(address);
+                }
+            });
+        }
+
+        if (_serial != null && _settings.TryLoad(nameof(ActiveAddress), out string active))
+        {
+            ActiveAddress = active;
+        }
+    }
+
+    private void ActivateAddress(string address)
+    {
+        ActiveAddress = address;
+        _settings.Update(nameof(ActiveAddress), address);
+    }
+
+    /// <summary>
+    /// Adds a new, non-empty address and saves the list.
+    /// </summary>
+    private void AddAddress(string address)
+    {
+        if (string.IsNullOrWhiteSpace(address) || _addresses.Contains(address))
+        {
+            return;
+        }
+
+        _dispatcher.Invoke(() => _addresses.Add(address));
+        SaveAddresses();
+    }
+
+    /// <summary>
+    /// Removes the address and saves the list; removing the active address deactivates it.
+    /// </summary>
+    private void RemoveAddress(string address)
+    {
+        _dispatcher.Invoke(() => _addresses.Remove(address));
+        SaveAddresses();
+        if (address == ActiveAddress)
+        {
+            ActivateAddress(string.Empty);
+        }
+    }
+
+    private void SaveAddresses() => _settings.Update(nameof(Addresses), string.Join(",", _addresses));
 }

@@ -121,5 +121,37 @@ public sealed partial class SerialDeviceViewModel : ObservableObject
         await _commun.SendAsync(SoldeNiaRayfinControl.Resources.Resources.DeviceVersionCmd + _port);
         await _commun.SendAsync(nameof(ProductSerialNumber));
     }
+
+    /// <summary>
+    /// Loads the port's state; called on connect, or at construction when already connected.
+    /// </summary>
+    private void IsConnectedChanged() => Refresh();
+
+    private void IsConnectedChanged(object sender, bool isConnected)
+    {
+        if (isConnected)
+        {
+            IsConnectedChanged();
+        }
+    }
+
+    /// <summary>
+    /// Leaves the port without a device: sends the device setting with no name.
+    /// </summary>
+    private void ClearDevice()
+    {
+        Device = null;
+        DeviceChanged();
+    }
+
+    /// <summary>
+    /// Sends the chosen device for this port, e.g. "Device? 2 GPS\r".
+    /// </summary>
+    private async void DeviceChanged() => await _commun.SendAsync($"{nameof(Device)}? {_port} {Device}\r");
+
+    /// <summary>
+    /// Sends the chosen serial standard for this port, e.g. "Standard? 2 RS485\r".
+    /// </summary>
+    private async void StandardChanged() => await _commun.SendAsync($"{nameof(Standard)}? {_port} {Standard}\r");
     #endregion Methods
 }

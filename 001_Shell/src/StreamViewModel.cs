@@ -69,4 +69,43 @@ public sealed partial class StreamViewModel
 	public GalaSoft.MvvmLight.CommandWpf.RelayCommand<string> VideoResolutionCmd => _videoResolutionCmd ??= new GalaSoft.MvvmLight.CommandWpf.RelayCommand<string>(SetVideoResolution);
 
 	public System.Collections.ObjectModel.ObservableCollection<string> VideoResolutions => _videoResolutions;
+
+	/// <summary>
+	/// Reads the stream status from "Name=value" lines; "VideoResolutions=a,b" lists the choices.
+	/// Other lines and values that don't parse are ignored.
+	/// </summary>
+	private void OnDataReceived(object sender, string data)
+	{
+		var parts = data.Split(new[] { '=' }, 2);
+		if (parts.Length < 2)
+		{
+			return;
+		}
+
+		var value = parts[1].Trim();
+		switch (parts[0].Trim())
+		{
+			case nameof(IsStreaming) when bool.TryParse(value, out var streaming): IsStreaming = streaming; break;
+			case nameof(StreamBitrate) when int.TryParse(value, out var bitrate): StreamBitrate = bitrate; break;
+			case nameof(StreamFPS) when int.TryParse(value, out var fps): StreamFPS = fps; break;
+			case nameof(StreamPort) when int.TryParse(value, out var port): StreamPort = port; break;
+			case nameof(StreamResolution): StreamResolution = value; break;
+			case nameof(VideoResolutions):
+				_dispatcher.Invoke(() =>
+				{
+					_videoResolutions.Clear();
+					foreach (var resolution in value.Split(new[] { ',' }, System.StringSplitOptions.RemoveEmptyEntries))
+					{
+						_videoResolutions.Add(resolution.Trim());
+					}
+				});
+				break;
+		}
+	}
+
+	private async void SetVideoResolution(string resolution)
+	{
+		await Communicator.SendAsync($"{nameof(StreamResolution)}={resolution}");
+		StreamResolution = resolution;
+	}
 }

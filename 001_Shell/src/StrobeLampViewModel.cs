@@ -184,4 +184,72 @@ public sealed partial class StrobeLampViewModel : ObservableObject
 
     #endregion Strobe Stuff
     #endregion Properties
+
+    #region Methods
+
+    /// <summary>
+    /// Switches the strobe the other way round and tells the camera.
+    /// </summary>
+    private void EnableStrobe()
+    {
+        IsStrobeEnabled = !IsStrobeEnabled;
+        Send($"{nameof(IsStrobeEnabled)}={IsStrobeEnabled}");
+    }
+
+    private void EnableTrigger()
+    {
+        IsTriggerEnabled = !IsTriggerEnabled;
+        Send($"{nameof(IsTriggerEnabled)}={IsTriggerEnabled}");
+    }
+
+    /// <summary>
+    /// Keeps the level within 0 and the VIS100P maximum, sends it, then shows it.
+    /// </summary>
+    private void SetLampBrightness(int level)
+    {
+        level = Math.Max(0, Math.Min(Resources.DeviceVIS100PMaxLampBrightness, level));
+        Send($"{nameof(LampBrightness)}={level}");
+        LampBrightness = level;
+    }
+
+    private void LampBrightnessUp() => SetLampBrightness(LampBrightness + 1);
+
+    private void LampBrightnessDown() => SetLampBrightness(LampBrightness - 1);
+
+    private async void Send(string command) => await _commun.SendAsync(command);
+
+    /// <summary>
+    /// Keeps the stops within the VIS100P minimum and maximum, sends them, then shows them.
+    /// </summary>
+    private void UpdateExposureStops(int stops)
+    {
+        stops = Math.Max(Resources.DeviceVis100PMinStrobeExposureStops, Math.Min(Resources.DeviceVis100PMaxStrobeExposureStops, stops));
+        Send($"{nameof(ExposureStops)}={stops}");
+        ExposureStops = stops;
+    }
+
+    #region Strobe Stuff
+    private void SetStrobeBrightness(int level)
+    {
+        level = Math.Max(0, Math.Min(Resources.DeviceVIS100PMaxStrobeBrightness, level));
+        Send($"{nameof(StrobeBrightness)}={level}");
+        StrobeBrightness = level;
+    }
+
+    private void StrobeBrightnessUp() => SetStrobeBrightness(StrobeBrightness + 1);
+
+    private void StrobeBrightnessDown() => SetStrobeBrightness(StrobeBrightness - 1);
+
+    private void ToggleStrobe()
+    {
+        StrobeState = StrobeState == StrobeStates.On ? StrobeStates.Off : StrobeStates.On;
+        Send($"{nameof(StrobeState)}={StrobeState}");
+    }
+
+    private void StrobeCompUp() => UpdateExposureStops(ExposureStops + 1);
+
+    private void StrobeCompDown() => UpdateExposureStops(ExposureStops - 1);
+    #endregion Strobe Stuff
+
+    #endregion Methods
 }

@@ -137,11 +137,78 @@ public sealed partial class VideoOutputViewModel : ObservableObject
 	}
 
 	/// <summary>
-	/// Assigns the field back to its own property, so Set sees no change and nothing is sent.
+	/// Sends the chosen format and starts timing the change, which ends when the camera reports
+	/// its output format or after Maximum ticks.
 	/// </summary>
-	public void SetVideoOutput() => SelectedVideoFormat = _selectedVideoFormat;
+	public void SetVideoOutput()
+	{
+		TimeElapsed = 0;
+		_timer.Start();
+		SetVideoOutputAsync(SelectedVideoFormat);
+	}
 	private void UnlockAspectRatio() => IsAspectRatioLocked = false;
 	private bool CanUnlockAspectRatio() => IsAspectRatioLocked;
 	private void LockAspectRatio() => IsAspectRatioLocked = true;
 	private bool CanLockAspectRatio() => !IsAspectRatioLocked;
+
+	/// <summary>
+	/// On connect, asks for the output format, the supported formats, the converter and the
+	/// aspect lock.
+	/// </summary>
+	private async void ReceiveHandler(object sender, bool isConnected)
+	{
+		if(!isConnected) return;
+
+		foreach(var name in new[] { nameof(OutputFormat), nameof(SupportedVideoOutputModes), nameof(VideoConverterType), nameof(IsAspectRatioLocked) })
+			await _communicator.SendAsync(name + "?");
+	}
+
+	/// <summary>
+	/// One timer tick of a change; the change is given up at Maximum.
+	/// </summary>
+	private void ReceiveHandler(object sender, EventArgs e)
+	{
+		TimeElapsed++;
+		if(TimeElapsed >= Maximum)
+			EndChange();
+	}
+
+	/// <summary>
+	/// Reads "Name=value" replies; "SupportedVideoOutputModes=a;b" lists the formats, and a
+	/// reported output format ends a change.
+	/// </summary>
+	private void ReceiveHandler(object sender, string data)
+	{
+		var parts = data.Split(new[] { '=' }, 2);
+		if(parts.Length < 2) return;
+
+		var value = parts[1].Trim();
+		_dispatcher.Invoke(() =>
+		{
+			switch(parts[0].Trim())
+			{
+				case nameof(OutputFormat):
+					OutputFormat = value;
+					EndChange();
+					break;
+				case nameof(SupportedVideoOutputModes):
+					_supportedVideoOutputModes.Clear();
+					foreach(var mode in value.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
+						_supportedVideoOutputModes.Add(mode.Trim());
+					break;
+				case nameof(VideoConverterType):
+					VideoConverterType = value;
+					break;
+				case nameof(IsAspectRatioLocked) when bool.TryParse(value, out var locked):
+					IsAspectRatioLocked = locked;
+					break;
+			}
+		});
+	}
+
+	private void EndChange()
+	{
+		_timer.Stop();
+		IsChangingResolution = false;
+	}
 }

@@ -382,6 +382,14 @@ internal sealed partial class CameraUpdater
         return new Tuple<CameraType, bool>(type, showDrive);
     }
 
+    /// <summary>
+    /// The type of the selected camera (_superIp), probed again over ADB.
+    /// </summary>
+    static CameraType GetRayfinType()
+    {
+        return GetRayfinType(_superIp).Item1;
+    }
+
     private static void LineBreak()
     {
         Console.WriteLine(new string('-', WindowWidth));

@@ -1,0 +1,88 @@
+// Stand-in for the outside library's serial-port communicator (System.IO.Ports): text out with a suffix, lines in.
+using System;
+using System.Globalization;
+using System.IO;
+using System.IO.Ports;
+using System.Threading.Tasks;
+using SoldeNiaTools.Communicators;
+using SoldeNiaTools.Models;
+
+namespace SoldeNiaTools.Extras.Communicators
+{
+    public class SoldeNiaObservableSerial : CommunicatorBase
+    {
+        private SerialPort port;
+
+        public SoldeNiaObservableSerial(string portName, int baudRate = 9600)
+        {
+            PortName = portName;
+            BaudRate = baudRate;
+            Address = new SerialAddress(portName, baudRate);
+        }
+
+        protected SoldeNiaObservableSerial(SerialAppender appender)
+            : base(appender)
+        {
+        }
+
+        /// <summary>Used at the next connect.</summary>
+        public string PortName { get; set; }
+
+        /// <summary>Used at the next connect.</summary>
+        public int BaudRate { get; set; } = 9600;
+
+        /// <summary>Written after each payload.</summary>
+        public string Append { get; set; } = "\n";
+
+        /// <summary>The address's port name ("NAME") and, when it has one, "BAUD_RATE" become <see cref="PortName"/> and <see cref="BaudRate"/>.</summary>
+        public override Task<bool> ConnectAsync(CommunicatorAddress address)
+        {
+            if (address != null) PortName = address.Name;
+            if (address != null && address.TryGetValue("BAUD_RATE", out var baud)) BaudRate = int.Parse(baud, CultureInfo.InvariantCulture);
+            return base.ConnectAsync(address);
+        }
+
+        protected override Task OpenAsync()
+        {
+            if (string.IsNullOrEmpty(PortName)) throw new InvalidOperationException("No serial port chosen.");
+            Address = new SerialAddress(PortName, BaudRate);
+            var serial = new SerialPort(PortName, BaudRate);
+            serial.Open();
+            port = serial;
+            _ = ReadAsync(serial);
+            return Task.CompletedTask;
+        }
+
+        protected override void Close()
+        {
+            var serial = port;
+            port = null;
+            serial?.Close();
+        }
+
+        protected override string Frame(string payload) => payload + Append;
+
+        protected override async Task WriteAsync(string text)
+        {
+            var bytes = port.Encoding.GetBytes(text);
+            await port.BaseStream.WriteAsync(bytes, 0, bytes.Length);
+        }
+
+        private async Task ReadAsync(SerialPort serial)
+        {
+            var buffer = new byte[1024];
+            var decoder = serial.Encoding.GetDecoder();
+            try {
+                int count;
+                while ((count = await serial.BaseStream.ReadAsync(buffer, 0, buffer.Length)) > 0) {
+                    var chars = new char[decoder.GetCharCount(buffer, 0, count)];
+                    decoder.GetChars(buffer, 0, count, chars, 0);
+                    OnTextReceived(new string(chars));
+                }
+            }
+            catch (Exception e) when (e is IOException || e is ObjectDisposedException || e is InvalidOperationException) {
+            }
+            if (port == serial) Dropped();
+        }
+    }
+}

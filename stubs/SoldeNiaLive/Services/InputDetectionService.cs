@@ -1,0 +1,9 @@
+// Stand-in for the outside library's video-input detector: plain.
+using SoldeNiaTools.SoldeNiaLive.Interfaces;
+
+namespace SoldeNiaTools.SoldeNiaLive.Services
+{
+    public class InputDetectionService : IInputDetector
+    {
+    }
+}
