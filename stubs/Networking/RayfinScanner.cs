@@ -2,7 +2,7 @@
 using System.Collections.Generic;
 using System.Net;
 using System.Threading.Tasks;
-using SoldeNiaTools.Extras.Communicators;
+using SoldeNiaTools.Extras.Helpers;
 
 namespace SoldeNiaTools.Networking
 {

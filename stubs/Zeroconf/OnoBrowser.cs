@@ -2,9 +2,9 @@
 using System.Collections.Generic;
 using System.Linq;
 using SoldeNiaTools.Droid;
-using SoldeNiaTools.Extras.Communicators;
 using SoldeNiaTools.Interfaces;
 using SoldeNiaTools.Models;
+using SoldeNiaTools.Extras.Helpers;
 
 namespace SoldeNiaTools.Zeroconf
 {

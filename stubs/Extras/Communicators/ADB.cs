@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Threading;
+using SoldeNiaTools.Extras.Helpers;
 
 namespace SoldeNiaTools.Extras.Communicators
 {

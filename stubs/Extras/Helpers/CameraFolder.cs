@@ -6,7 +6,7 @@ using System.IO.Compression;
 using System.Linq;
 using System.Net;
 
-namespace SoldeNiaTools.Extras.Communicators
+namespace SoldeNiaTools.Extras.Helpers
 {
     internal static class CameraFolder
     {
