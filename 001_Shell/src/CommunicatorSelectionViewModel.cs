@@ -76,4 +76,11 @@ public sealed partial class CommunicatorSelectionViewModel : ObservableObject, I
     }
 
     private void SelectionChanged() => Communicator.Select(SelectedIndex);
+
+    /// <summary>
+    /// Only the type of the <c>_selectionState</c> field is known; nothing reads it.
+    /// </summary>
+    private enum SelectionState
+    {
+    }
 }

@@ -9,6 +9,7 @@ using SoldeNiaTools.Communicators;
 using SoldeNiaTools.Communicators.Interfaces;
 using SoldeNiaTools.Extras.Communicators;
 using SoldeNiaTools.Models;
+using SoldeNiaTools.Services;
 using SoldeNiaTools.Settings;
 using Xunit;
 
@@ -28,7 +29,7 @@ public sealed class CameraPanelTests : IDisposable
     public CameraPanelTests()
     {
         var link = new SelectableCommunicator(new ICommunicator[] { _tcp, new SubCUDP() });
-        var dispatcher = new WindowThreadDispatcher();
+        var dispatcher = new InlineDispatcher();
         _info = new CameraInfoViewModel(link);
         var setter = new PropertySetter(link, dispatcher) { UseBoundary = true, MatchBeginning = true };
         _vm = new CameraViewModel(link, null, string.Empty, null, null, dispatcher, _info, new FeatureToggler(null, default));
@@ -133,5 +134,11 @@ public sealed class CameraPanelTests : IDisposable
         await Until(() => _info.CameraGeneration == string.Empty);
         Assert.Equal(new[] { "2", "7", string.Empty }, generations);
         Assert.Equal(string.Empty, _vm.RomVersion);
+    }
+
+    /// <summary>Runs each action at once on the calling thread (tests have no window thread).</summary>
+    private sealed class InlineDispatcher : SoldeNiaTools.Interfaces.IDispatcher
+    {
+        public void Invoke(Action action) => action();
     }
 }

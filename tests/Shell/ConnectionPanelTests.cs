@@ -1,0 +1,214 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
+using SoldeNia.Core.Desktop.Services;
+using SoldeNiaRayfinControl.Models;
+using SoldeNiaTools.Communicators;
+using SoldeNiaTools.Communicators.Interfaces;
+using SoldeNiaTools.Enums;
+using SoldeNiaTools.Extras.Communicators;
+using SoldeNiaTools.Interfaces;
+using SoldeNiaTools.Models;
+using SoldeNiaTools.Settings;
+using SoldeNiaTools.Zeroconf;
+using Xunit;
+
+/// <summary>
+/// The connection panels as MainViewModel joins them: the TCP client, a serial port and UDP behind
+/// one selectable communicator, a loopback camera on TCP and loopback UDP listeners.
+/// </summary>
+public sealed class ConnectionPanelTests : IDisposable
+{
+    private static readonly IDispatcher Inline = new InlineDispatcher();
+    private readonly FakeCamera _cam = new FakeCamera();
+    private readonly SoldeNiaObservableTCPClient _tcp = new SoldeNiaObservableTCPClient();
+    private readonly SoldeNiaTeensySerial _serial = new SoldeNiaTeensySerial(new SerialAppender());
+    private readonly SubCUDP _udp = new SubCUDP();
+    private readonly UdpClient _udpPeer = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+    private readonly SelectableCommunicator _link;
+
+    public ConnectionPanelTests() => _link = new SelectableCommunicator(new ICommunicator[] { _tcp, _serial, _udp });
+
+    public void Dispose()
+    {
+        _tcp.DisconnectAsync().Wait(2000);
+        _udp.DisconnectAsync().Wait(2000);
+        _udpPeer.Close();
+        _cam.Dispose();
+    }
+
+    private int UdpPort => ((IPEndPoint)_udpPeer.Client.LocalEndPoint).Port;
+
+    private Task ConnectAsync() => _tcp.ConnectAsync(new EthernetAddress(IPAddress.Loopback, _cam.Port));
+
+    private async Task<string> UdpReceivedAsync()
+    {
+        var receive = _udpPeer.ReceiveAsync();
+        Assert.Same(receive, await Task.WhenAny(receive, Task.Delay(3000)));
+        return Encoding.UTF8.GetString(receive.Result.Buffer).TrimEnd();
+    }
+
+    private static async Task Until(Func<bool> until, int tries = 150)
+    {
+        for (var i = 0; i < tries && !until(); i++) await Task.Delay(20);
+        Assert.True(until());
+    }
+
+    [Fact]
+    public async Task Job2_EthernetConnectByAddressAndDisconnect()
+    {
+        var settings = new SubCXDoc(Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml"), false);
+        var camera = new TcpListener(IPAddress.Parse("127.0.0.31"), 8888);
+        camera.Start();
+        try
+        {
+            var vm = new CameraConnectionViewModel(_tcp, null, settings);
+            var states = new List<bool?>();
+            vm.afv((s, e) => states.Add(e));
+            vm.IPAddress = "127.0.0.31";
+            vm.ConnectCmd.Execute(null);
+            await Until(() => vm.IsConnected == true);
+            Assert.False(vm.ConnectCmd.CanExecute(null));
+            vm.DisconnectCmd.Execute(null);
+            await Until(() => vm.IsConnected == false);
+            // Null marks the attempt; MainViewModel starts the IP stream on true and stops it on false.
+            Assert.Equal(new bool?[] { null, true, false }, states);
+            Assert.True(settings.TryLoad(nameof(vm.IPAddress), out string saved));
+            Assert.Equal("127.0.0.31", saved);
+        }
+        finally
+        {
+            camera.Stop();
+        }
+    }
+
+    [Fact]
+    public async Task Job3_DiscoveryProbesListsAndLabelsTheConnectedCamera()
+    {
+        var dir = Path.Combine(Path.GetTempPath(), "cams-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(Path.Combine(dir, "127.0.0.32"));
+        File.WriteAllText(Path.Combine(dir, "127.0.0.32", "build.prop"), "ro.build.display.id=12.7.0\n");
+        Environment.SetEnvironmentVariable("CAMERA_STANDIN_DIR", dir);
+        var probe = new TcpListener(IPAddress.Parse("127.0.0.32"), 8888);
+        probe.Start();
+        try
+        {
+            var discovery = new CameraDiscoveryViewModel(new OnoBrowser(), Inline);
+            var selection = new CameraSelectionModel(_link, discovery, Inline);
+            var labels = new List<string>();
+            selection.jq((s, e) => labels.Add(e));
+            // The first poll runs at once; the probe on 8888 lets the camera into the list.
+            await Until(() => discovery.Cameras.Count == 1);
+            var unnamed = selection.CameraType;
+            discovery.Cameras[0].CameraType = CameraType.C10;
+            await _tcp.ConnectAsync(new EthernetAddress(IPAddress.Parse("127.0.0.32"), 8888));
+            await Until(() => selection.CameraType == "C10");
+            await _tcp.DisconnectAsync();
+            await Until(() => selection.CameraType == unnamed);
+            Assert.Equal(new[] { "C10", unnamed }, labels);
+        }
+        finally
+        {
+            probe.Stop();
+            Directory.Delete(dir, true);
+        }
+    }
+
+    [Fact]
+    public async Task Job4_SendsAndConnectionEventsFollowTheChosenLink()
+    {
+        var choice = new CommunicatorSelectionViewModel(_link, null, null, null);
+        var events = new List<bool>();
+        _link.IsConnectedChanged += (s, e) => events.Add(e);
+        await ConnectAsync();
+        await _link.SendAsync("a");
+        Assert.Equal("a", _cam.Next());
+        // A link that connects becomes the chosen one.
+        await _udp.ConnectAsync(new EthernetAddress(IPAddress.Loopback, UdpPort));
+        Assert.Equal(2, choice.SelectedIndex);
+        await _link.SendAsync("b");
+        Assert.Equal("b", await UdpReceivedAsync());
+        choice.SelectedIndex = 1;
+        choice.SelectionChangedCmd.Execute(null);
+        await _link.SendAsync("not sent: the serial port is closed");
+        choice.SelectedIndex = 0;
+        choice.SelectionChangedCmd.Execute(null);
+        await _link.SendAsync("c");
+        Assert.Equal("c", _cam.Next());
+        await _udp.DisconnectAsync();
+        await _tcp.DisconnectAsync();
+        Assert.Equal(new[] { true, false, true, false }, events);
+    }
+
+    [Fact]
+    public async Task Job5_UdpPanelConnectsToIpAndPort()
+    {
+        var vm = new ConnectionViewModel(null, _udp);
+        Assert.False(vm.ConnectCmd.CanExecute(null));
+        vm.Address = "127.0.0.1";
+        vm.ConnectCmd.Execute(null);
+        Assert.False(vm.IsConnected);
+        vm.Address = "127.0.0.1:" + UdpPort;
+        vm.ConnectCmd.Execute(null);
+        await Until(() => vm.IsConnected);
+        Assert.False(vm.ConnectCmd.CanExecute(null));
+        await _udp.SendAsync("ping");
+        Assert.Equal("ping", await UdpReceivedAsync());
+        vm.DisconnectCmd.Execute(null);
+        await Until(() => !vm.IsConnected);
+    }
+
+    [Fact]
+    public async Task Job6_SerialSearchAndConnectToAChosenPort()
+    {
+        var failures = new List<string>();
+        _serial.Notify += (s, e) => failures.Add(e.Message);
+        var vm = new RayfinConnectionViewModel(null, _serial, null, null, null, "serial");
+        vm.ConnectToCommCommand.Execute(new SerialAddress("/dev/no-such-port", 115200));
+        await Until(() => failures.Count > 0);
+        Assert.Equal("/dev/no-such-port", _serial.PortName);
+        Assert.Equal(115200, _serial.BaudRate);
+        Assert.False(vm.IsConnected);
+        // No port of this machine answers the power-rail query, so the search lists none.
+        vm.SearchForCameraCommand.Execute(null);
+        await Until(() => vm.LastMessage >= TimeSpan.FromSeconds(1), 200);
+        Assert.Empty(vm.RayfinComPorts);
+    }
+
+    [Fact]
+    public async Task Job7_CameraSettingsActionsAndAddress()
+    {
+        var vm = new RayfinSettingsViewModel(_link, null, null, null);
+        await ConnectAsync();
+        await Until(() => Equals(vm.IPAddress, IPAddress.Loopback));
+        vm.RebootRayfinCmd.Execute(null);
+        vm.RestartFileshareCmd.Execute(null);
+        vm.RestartStreamCmd.Execute(null);
+        foreach (var line in new[] { "RC=Reboot", "RC=RestartFileshare", "Stop", "Start" }) Assert.Equal(line, _cam.Next());
+        await _tcp.DisconnectAsync();
+        Assert.Null(vm.IPAddress);
+    }
+
+    [Fact]
+    public async Task Job9_MonitorReportsLinkStateAndRelaysOverUdp()
+    {
+        new ConnectionMonitor(_link, _udp, new DataRelayService(_link));
+        await _udp.ConnectAsync(new EthernetAddress(IPAddress.Loopback, UdpPort));
+        await ConnectAsync();
+        Assert.Equal("IsConnected=True", await UdpReceivedAsync());
+        await _cam.SendAsync("Depth=12.5");
+        Assert.Equal("Depth=12.5", await UdpReceivedAsync());
+        await _tcp.DisconnectAsync();
+        Assert.Equal("IsConnected=False", await UdpReceivedAsync());
+    }
+
+    /// <summary>Runs each action at once on the calling thread (tests have no window thread).</summary>
+    private sealed class InlineDispatcher : IDispatcher
+    {
+        public void Invoke(Action action) => action();
+    }
+}
