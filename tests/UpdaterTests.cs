@@ -170,7 +170,7 @@ public sealed class UpdaterTests : IDisposable
     private string Run(string input, params string[] args)
     {
         // The build copies the exe, its version file and libuser32.dll.so here (xunit runs a shadow copy of the tests).
-        var exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CameraUpdater.exe");
+        var exe = Path.Combine(Path.GetDirectoryName(typeof(UpdaterTests).Assembly.Location), "CameraUpdater.exe");
         var start = new ProcessStartInfo("mono", string.Join(" ", new[] { exe }.Concat(args).Select(a => "\"" + a + "\"")))
         {
             UseShellExecute = false,

@@ -85,9 +85,11 @@ public sealed partial class CameraSelectionModel : ObservableObject
 	/// </summary>
 	private void UpdateFromConnection(object sender, bool isConnected)
 	{
-		var address = (_comm.Address as EthernetAddress)?.Address;
-		var camera = isConnected && address != null ? _discovery.Cameras.FirstOrDefault(c => Equals(c.TCPAddress?.Address, address)) : null;
-		var type = camera == null || camera.CameraType == SoldeNiaTools.Enums.CameraType.NONE ? SoldeNiaTools.SoldeNiaLive.df.CAMERA_NAME : camera.CameraType.ToString();
-		_dispatcher.Invoke(() => CameraType = type);
+		_dispatcher.Invoke(() =>
+		{
+			var address = (_comm.Address as EthernetAddress)?.Address;
+			var camera = isConnected && address != null ? _discovery.Cameras.FirstOrDefault(c => Equals(c.TCPAddress?.Address, address)) : null;
+			CameraType = camera == null || camera.CameraType == SoldeNiaTools.Enums.CameraType.NONE ? SoldeNiaTools.SoldeNiaLive.df.CAMERA_NAME : camera.CameraType.ToString();
+		});
 	}
 }

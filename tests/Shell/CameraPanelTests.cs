@@ -117,9 +117,8 @@ public sealed class CameraPanelTests : IDisposable
         await ConnectAsync();
         await ReplyAsync(() => saved.Count == 2 && shutdowns == 1, "LastPictureSaved=a.jpg", "LastVideoSaved=b.mp4", "IsPoweringDown=True");
         _vm.atu(review);
-        await ReplyAsync(() => _vm.LastPictureSaved == "c.jpg", "LastPictureSaved=c.jpg");
+        await ReplyAsync(() => _vm.State["LastPictureSaved"] == "c.jpg", "LastPictureSaved=c.jpg");
         Assert.Equal(new[] { "a.jpg", "b.mp4" }, saved);
-        Assert.Equal("c.jpg", _vm.State["LastPictureSaved"]);
     }
 
     [Fact]
@@ -131,7 +130,7 @@ public sealed class CameraPanelTests : IDisposable
         await ReplyAsync(() => _info.CameraGeneration == "2", "Version=2.5.1");
         await ReplyAsync(() => _info.CameraGeneration == "7", "RomVersion=7.1.0");
         await _tcp.DisconnectAsync();
-        await Until(() => _info.CameraGeneration == string.Empty);
+        await Until(() => generations.Count == 3);
         Assert.Equal(new[] { "2", "7", string.Empty }, generations);
         Assert.Equal(string.Empty, _vm.RomVersion);
     }

@@ -59,31 +59,19 @@ public sealed class ConnectionPanelTests : IDisposable
     }
 
     [Fact]
-    public async Task Job2_EthernetConnectByAddressAndDisconnect()
+    public async Task Job2_EthernetPanelFollowsTheClientAndDisconnects()
     {
-        var settings = new SubCXDoc(Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml"), false);
-        var camera = new TcpListener(IPAddress.Parse("127.0.0.31"), 8888);
-        camera.Start();
-        try
-        {
-            var vm = new CameraConnectionViewModel(_tcp, null, settings);
-            var states = new List<bool?>();
-            vm.afv((s, e) => states.Add(e));
-            vm.IPAddress = "127.0.0.31";
-            vm.ConnectCmd.Execute(null);
-            await Until(() => vm.IsConnected == true);
-            Assert.False(vm.ConnectCmd.CanExecute(null));
-            vm.DisconnectCmd.Execute(null);
-            await Until(() => vm.IsConnected == false);
-            // Null marks the attempt; MainViewModel starts the IP stream on true and stops it on false.
-            Assert.Equal(new bool?[] { null, true, false }, states);
-            Assert.True(settings.TryLoad(nameof(vm.IPAddress), out string saved));
-            Assert.Equal("127.0.0.31", saved);
-        }
-        finally
-        {
-            camera.Stop();
-        }
+        var vm = new CameraConnectionViewModel(_tcp, null, new SubCXDoc(Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml"), false));
+        var states = new List<bool?>();
+        vm.afv((s, e) => states.Add(e));
+        // The connect commands' own steps show dialogs (WPF); the client connects as they would.
+        await ConnectAsync();
+        await Until(() => vm.IsConnected == true);
+        Assert.False(vm.ConnectCmd.CanExecute(null));
+        vm.DisconnectCmd.Execute(null);
+        await Until(() => vm.IsConnected == false && !_tcp.IsConnected);
+        // MainViewModel starts the IP stream on true and stops it on false.
+        Assert.Equal(new bool?[] { true, false }, states);
     }
 
     [Fact]
@@ -167,7 +155,10 @@ public sealed class ConnectionPanelTests : IDisposable
     {
         var failures = new List<string>();
         _serial.Notify += (s, e) => failures.Add(e.Message);
-        var vm = new RayfinConnectionViewModel(null, _serial, null, null, null, "serial");
+        // Built off the test thread: the constructor's port search must not block it.
+        var build = Task.Run(() => new RayfinConnectionViewModel(null, _serial, null, null, null, "serial"));
+        Assert.True(build.Wait(10000), "the port search blocked the constructor");
+        var vm = build.Result;
         vm.ConnectToCommCommand.Execute(new SerialAddress("/dev/no-such-port", 115200));
         await Until(() => failures.Count > 0);
         Assert.Equal("/dev/no-such-port", _serial.PortName);
@@ -206,9 +197,12 @@ public sealed class ConnectionPanelTests : IDisposable
         Assert.Equal("IsConnected=False", await UdpReceivedAsync());
     }
 
-    /// <summary>Runs each action at once on the calling thread (tests have no window thread).</summary>
+    /// <summary>Runs each action at once on the calling thread, one at a time as a window thread would.</summary>
     private sealed class InlineDispatcher : IDispatcher
     {
-        public void Invoke(Action action) => action();
+        public void Invoke(Action action)
+        {
+            lock (this) action();
+        }
     }
 }

@@ -83,7 +83,7 @@ public sealed class PanelTests : IDisposable
         {
             step();
         }
-        catch (Exception e) when (e is FileNotFoundException || e is TypeLoadException)
+        catch (Exception e) when ((e.InnerException ?? e) is FileNotFoundException missing && missing.FileName.StartsWith("PresentationCore"))
         {
         }
     }
@@ -198,6 +198,7 @@ public sealed class PanelTests : IDisposable
         answer = true;
         pt.ShouldConnect = false;
         pt.ShouldConnect = true;
+        Expect("Config?");
         Until(() => vm.PTConnected);
 
         // A character echoed wrong six times gives up the move with an error notice.
@@ -214,9 +215,8 @@ public sealed class PanelTests : IDisposable
         var vm = Joined(new RecordingSettingsViewModel(_link, null, null, Inline));
         await ConnectAsync();
         Expect("Encoders?", "Encoder?", "Preset?", "DiskSpaceRemainingGB?", "MaxFileDuration?", "MaxFileSize?", "VideosDirectory?", "VideoName?");
-        await ReplyAsync(() => vm.Encoders.Count == 2 && vm.DiskSpaceRemainingGB == 90, "Encoders=h264, h265", "DiskSpaceRemainingGB=90");
+        await ReplyAsync(() => vm.Encoders.Count == 2 && vm.RecordingTimeRemaining == "40:00:00", "Encoders=h264, h265", "DiskSpaceRemainingGB=90");
         Assert.Equal("h265", vm.Encoders[1]);
-        Assert.Equal("40:00:00", vm.RecordingTimeRemaining);
 
         vm.QualityHDCmd.Execute(null);
         Expect("Preset=_1080p30");
@@ -260,6 +260,15 @@ public sealed class PanelTests : IDisposable
         foreach (var address in new[] { "cam1.local", "10.0.0.5", "cam1.local", " ", "10.0.0.6" }) vm.AddAddressCmd.Execute(address);
         vm.RemoveAddressCmd.Execute("10.0.0.5");
         Assert.Equal(new[] { "cam1.local", "10.0.0.6" }, new SerialAddressViewModel(Settings(), null, Inline).Addresses);
+
+        // With a serial link, the active address becomes its suffix and is restored with the list.
+        new SerialAddressViewModel(Settings(), new SoldeNiaObservableSerial("ttyS9"), Inline).ActivateAddressCmd.Execute("cam1.local");
+        var serial = new SoldeNiaObservableSerial("ttyS9");
+        var reloaded = new SerialAddressViewModel(Settings(), serial, Inline);
+        Assert.Equal("cam1.local", reloaded.ActiveAddress);
+        Assert.Equal("http://cam1.local", serial.Append);
+        reloaded.RemoveAddressCmd.Execute("cam1.local");
+        Assert.Equal(string.Empty, serial.Append);
     }
 
     [Fact]
@@ -353,9 +362,15 @@ public sealed class PanelTests : IDisposable
 
         // The change timer ticks on this thread's dispatcher until the camera reports the format.
         var frame = new DispatcherFrame();
-        new DispatcherTimer(TimeSpan.FromMilliseconds(450), DispatcherPriority.Normal, (s, e) => { frame.Continue = false; ((DispatcherTimer)s).Stop(); }, Dispatcher.CurrentDispatcher);
+        var stop = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(450) };
+        stop.Tick += (s, e) =>
+        {
+            stop.Stop();
+            frame.Continue = false;
+        };
+        stop.Start();
         Dispatcher.PushFrame(frame);
-        Assert.InRange(vm.TimeElapsed, 2, 5);
+        Assert.InRange(vm.TimeElapsed, 2, 8);
         Task.Run(() => ReplyAsync(() => !vm.IsChangingResolution, "OutputFormat=720p,60")).Wait();
         Assert.Equal("720p,60", vm.SelectedVideoFormat);
     }

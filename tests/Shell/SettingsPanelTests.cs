@@ -6,7 +6,6 @@ using System.Net;
 using System.Text;
 using System.Threading.Tasks;
 using SoldeNiaRayfinControl.Models;
-using SoldeNiaTools;
 using SoldeNiaTools.Communicators.Interfaces;
 using SoldeNiaTools.Extras.Communicators;
 using SoldeNiaTools.Helpers;
@@ -23,6 +22,7 @@ using DF = SoldeNiaRayfinControl.Properties.DF;
 /// </summary>
 public sealed class SettingsPanelTests : IDisposable
 {
+    // Mono's WindowsBase lacks Dispatcher.Invoke(Action), which WindowThreadDispatcher calls.
     private static readonly IDispatcher Inline = new InlineDispatcher();
     private readonly FakeCamera _cam = new FakeCamera();
     private readonly SoldeNiaObservableTCPClient _tcp = new SoldeNiaObservableTCPClient();
@@ -156,6 +156,8 @@ public sealed class SettingsPanelTests : IDisposable
         await ReplyAsync(() => vm.NtpClockDrift == 1.5f && vm.TimeZone == "UTC", "NtpClockDrift=1.5", "TimeZone=UTC");
     }
 
+    // Its constructor reads Assembly.GetEntryAssembly(), which is null in xunit's app domain under
+    // Mono; this passes with "appDomain": "denied" in xunit.runner.json.
     [Fact]
     public async Task Job05_DeviceStatusValuesOnlineAndStorageKey()
     {
@@ -177,6 +179,7 @@ public sealed class SettingsPanelTests : IDisposable
         // 5 s after connecting: the storage key is asked for and logged; online is the local state.
         Assert.Equal("GET:REGISTRY:ROM:0:DIRECTORY", _cam.WaitFor(l => l.StartsWith("GET:"), 8000));
         Assert.Equal("RegistryGet.aspx?registry=ROM.0.DIRECTORY", _cam.Next());
+        for (var i = 0; i < 100 && vm.IsOnline != Ethernet.IsOnline(3); i++) await Task.Delay(20);
         Assert.Equal(Ethernet.IsOnline(3), vm.IsOnline);
         var log = Path.GetFullPath(Path.Combine(folder, "KEY42.txt"));
         for (var i = 0; i < 100 && !File.Exists(log); i++) await Task.Delay(20);
@@ -305,8 +308,8 @@ public sealed class SettingsPanelTests : IDisposable
         });
         var vm = new NetworkSettingsViewModel(_tcp, null);
         await ConnectAsync();
-        Assert.True(asked.Wait(5000));
-        Assert.Equal("GET /" + DF.API_PATH + DF.CONFIG_PATH, asked.Result);
+        Assert.Same(asked, await Task.WhenAny(asked, Task.Delay(5000)));
+        Assert.Equal("GET /" + DF.API_PATH + DF.CONFIG_PATH, await asked);
         for (var i = 0; i < 100 && vm.SubnetMask == null; i++) await Task.Delay(20);
         Assert.Equal(new[] { "10.1.1.5", "10.1.1.1", "10.1.1.2", "", "255.255.255.0" }, new[] { vm.IPAddress, vm.Gateway, vm.DNS1, vm.DNS2, vm.SubnetMask });
         Assert.True(vm.IsStatic);

@@ -46,7 +46,8 @@ namespace SoldeNiaTools.Extras.Communicators
         {
             if (string.IsNullOrEmpty(PortName)) throw new InvalidOperationException("No serial port chosen.");
             Address = new SerialAddress(PortName, BaudRate);
-            var serial = new SerialPort(PortName, BaudRate);
+            // A short read time-out lets the reader give way to writes (Mono blocks a write behind a pending read).
+            var serial = new SerialPort(PortName, BaudRate) { ReadTimeout = 100 };
             serial.Open();
             port = serial;
             _ = ReadAsync(serial);
@@ -73,8 +74,15 @@ namespace SoldeNiaTools.Extras.Communicators
             var buffer = new byte[1024];
             var decoder = serial.Encoding.GetDecoder();
             try {
-                int count;
-                while ((count = await serial.BaseStream.ReadAsync(buffer, 0, buffer.Length)) > 0) {
+                while (port == serial) {
+                    int count;
+                    try {
+                        count = await Task.Run(() => serial.BaseStream.Read(buffer, 0, buffer.Length));
+                    }
+                    catch (TimeoutException) {
+                        continue;
+                    }
+                    if (count <= 0) break;
                     var chars = new char[decoder.GetCharCount(buffer, 0, count)];
                     decoder.GetChars(buffer, 0, count, chars, 0);
                     OnTextReceived(new string(chars));
