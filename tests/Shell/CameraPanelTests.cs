@@ -134,10 +134,4 @@ public sealed class CameraPanelTests : IDisposable
         Assert.Equal(new[] { "2", "7", string.Empty }, generations);
         Assert.Equal(string.Empty, _vm.RomVersion);
     }
-
-    /// <summary>Runs each action at once on the calling thread (tests have no window thread).</summary>
-    private sealed class InlineDispatcher : SoldeNiaTools.Interfaces.IDispatcher
-    {
-        public void Invoke(Action action) => action();
-    }
 }

@@ -196,13 +196,4 @@ public sealed class ConnectionPanelTests : IDisposable
         await _tcp.DisconnectAsync();
         Assert.Equal("IsConnected=False", await UdpReceivedAsync());
     }
-
-    /// <summary>Runs each action at once on the calling thread, one at a time as a window thread would.</summary>
-    private sealed class InlineDispatcher : IDispatcher
-    {
-        public void Invoke(Action action)
-        {
-            lock (this) action();
-        }
-    }
 }

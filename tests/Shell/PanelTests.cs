@@ -20,56 +20,18 @@ using Xunit;
 /// a selectable communicator over a TCP client linked to a loopback camera, a property setter
 /// routing the camera's "Name=value" replies, settings in an XML file.
 /// </summary>
-public sealed class PanelTests : IDisposable
+public sealed class PanelTests : LinkedPanels
 {
     private const string Head = "#P2301616A";
-    private static readonly IDispatcher Inline = new InlineDispatcher();
-    private readonly FakeCamera _cam = new FakeCamera();
-    private readonly SoldeNiaObservableTCPClient _tcp = new SoldeNiaObservableTCPClient();
-    private readonly SelectableCommunicator _link;
-    private readonly PropertySetter _setter;
     private readonly string _settingsFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml");
 
-    public PanelTests()
+    public override void Dispose()
     {
-        _link = new SelectableCommunicator(new ICommunicator[] { _tcp });
-        _setter = new PropertySetter(_link, Inline) { UseBoundary = true, MatchBeginning = true };
-    }
-
-    public void Dispose()
-    {
-        _tcp.DisconnectAsync().Wait(2000);
-        _cam.Dispose();
+        base.Dispose();
         File.Delete(_settingsFile);
     }
 
-    private T Joined<T>(T vm)
-    {
-        _setter.ReactiveObjects.Add(vm);
-        return vm;
-    }
-
     private SubCXDoc Settings() => new SubCXDoc(_settingsFile, append: false);
-
-    private Task ConnectAsync() => _tcp.ConnectAsync(new EthernetAddress(IPAddress.Loopback, _cam.Port));
-
-    private async Task ReplyAsync(Func<bool> until, params string[] lines)
-    {
-        foreach (var line in lines) await _cam.SendAsync(line);
-        Until(until);
-    }
-
-    private static void Until(Func<bool> until)
-    {
-        for (var i = 0; i < 150 && !until(); i++) Thread.Sleep(20);
-        Assert.True(until());
-    }
-
-    /// <summary>The next received lines, blank ones skipped.</summary>
-    private void Expect(params string[] lines)
-    {
-        foreach (var line in lines) Assert.Equal(line, _cam.WaitFor(l => l.Length > 0));
-    }
 
     private void ExpectHead(string command) => Expect(command.Select(c => Head + c).ToArray());
 
@@ -373,10 +335,5 @@ public sealed class PanelTests : IDisposable
         Assert.InRange(vm.TimeElapsed, 2, 8);
         Task.Run(() => ReplyAsync(() => !vm.IsChangingResolution, "OutputFormat=720p,60")).Wait();
         Assert.Equal("720p,60", vm.SelectedVideoFormat);
-    }
-
-    private sealed class InlineDispatcher : IDispatcher
-    {
-        public void Invoke(Action action) => action();
     }
 }

@@ -20,48 +20,8 @@ using DF = SoldeNiaRayfinControl.Properties.DF;
 /// The settings panels as MainViewModel joins them: the panels share a selectable communicator
 /// over a TCP client linked to a loopback camera, and a property setter routes its replies.
 /// </summary>
-public sealed class SettingsPanelTests : IDisposable
+public sealed class SettingsPanelTests : LinkedPanels
 {
-    // Mono's WindowsBase lacks Dispatcher.Invoke(Action), which WindowThreadDispatcher calls.
-    private static readonly IDispatcher Inline = new InlineDispatcher();
-    private readonly FakeCamera _cam = new FakeCamera();
-    private readonly SoldeNiaObservableTCPClient _tcp = new SoldeNiaObservableTCPClient();
-    private readonly SelectableCommunicator _link;
-    private readonly PropertySetter _setter;
-
-    public SettingsPanelTests()
-    {
-        _link = new SelectableCommunicator(new ICommunicator[] { _tcp });
-        _setter = new PropertySetter(_link, Inline) { UseBoundary = true, MatchBeginning = true };
-    }
-
-    public void Dispose()
-    {
-        _tcp.DisconnectAsync().Wait(2000);
-        _cam.Dispose();
-    }
-
-    private T Joined<T>(T vm)
-    {
-        _setter.ReactiveObjects.Add(vm);
-        return vm;
-    }
-
-    private Task ConnectAsync() => _tcp.ConnectAsync(new EthernetAddress(IPAddress.Loopback, _cam.Port));
-
-    /// <summary>Camera sends each line; returns when the condition holds (or fails after 3 s).</summary>
-    private async Task ReplyAsync(Func<bool> until, params string[] lines)
-    {
-        foreach (var line in lines) await _cam.SendAsync(line);
-        for (var i = 0; i < 150 && !until(); i++) await Task.Delay(20);
-        Assert.True(until(), "camera reply not applied: " + string.Join(" | ", lines));
-    }
-
-    private void Expect(params string[] lines)
-    {
-        foreach (var line in lines) Assert.Equal(line, _cam.Next());
-    }
-
     [Fact]
     public async Task Job01_TriggerBoxBurstStartStop()
     {
@@ -339,10 +299,5 @@ public sealed class SettingsPanelTests : IDisposable
             tagsLoader: new TagLoader(new SubCXDoc(file, append: false)));
         Assert.Equal(new[] { "Fish:R1 T1>", "Rock: >" }, settings.Tags.Select(t => t.Name + ":" + t.Description));
         File.Delete(file);
-    }
-
-    private sealed class InlineDispatcher : IDispatcher
-    {
-        public void Invoke(Action action) => action();
     }
 }
