@@ -4,7 +4,7 @@ using System.Text.RegularExpressions;
 
 namespace SoldeNiaTools
 {
-    public sealed class SubCVersion : IComparable<SubCVersion>
+    public sealed class SubCVersion
     {
         private readonly Version version;
 
@@ -22,14 +22,6 @@ namespace SoldeNiaTools
         public static bool operator >(SubCVersion a, SubCVersion b) => Compare(a, b) > 0;
 
         public static bool operator <(SubCVersion a, SubCVersion b) => Compare(a, b) < 0;
-
-        public static bool operator >=(SubCVersion a, SubCVersion b) => Compare(a, b) >= 0;
-
-        public static bool operator <=(SubCVersion a, SubCVersion b) => Compare(a, b) <= 0;
-
-        public int CompareTo(SubCVersion other) => Compare(this, other);
-
-        public override string ToString() => version.ToString();
 
         private static int Compare(SubCVersion a, SubCVersion b)
             => a is null ? (b is null ? 0 : -1) : b is null ? 1 : a.version.CompareTo(b.version);

@@ -623,20 +623,9 @@ public sealed partial class CameraViewModel : ObservableObject, INotifier
 
     /// <summary>
     /// The generation follows the versions the camera reports, so a new generation is when all
-    /// three values the version check waits for may be known. A failing check (e.g. a program
-    /// that does not start) is reported rather than ending the program from this async void.
+    /// three values the version check waits for may be known.
     /// </summary>
-    private async void Communicator_IsSendingChanged(object sender, string generation)
-    {
-        try
-        {
-            await CheckVersionAsync();
-        }
-        catch (Exception ex)
-        {
-            Notify?.Invoke(this, new NotifyEventArgs(ex.Message, MessageTypes.Error));
-        }
-    }
+    private async void Communicator_IsSendingChanged(object sender, string generation) => await CheckVersionAsync();
 
     /// <summary>
     /// The legacy generation is checked on the app version only, against the required version;

@@ -209,8 +209,6 @@ public sealed partial class DeviceStatusViewModel : ObservableObject
     private void NetworkChange_NetworkAvailabilityChanged(object? sender, NetworkAvailabilityEventArgs e)
     {
         IsOnline = e.IsAvailable;
-        // HasNetworkAccess has no setter, so its readers are told here.
-        RaisePropertyChanged(nameof(HasNetworkAccess));
     }
 
     private async Task GetRomVersionAsync()

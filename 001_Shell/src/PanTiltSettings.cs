@@ -299,7 +299,7 @@ public sealed partial class PanTiltSettings
 	public double SendCommand(double value, string key) => Math.Round(value, MidpointRounding.AwayFromZero);
 
 	/// <summary>
-	/// A dropped link marks the head disconnected and ends the waits for its replies; a link that
+	/// A dropped link marks the head disconnected and stops listening for its replies; a link that
 	/// comes back asks the head again while ShouldConnect is on.
 	/// </summary>
 	private void OnIsConnectedChanged(object sender, bool isConnected)

@@ -1,6 +1,5 @@
 // Shared part of the stand-in communicators (TCP, UDP, serial): events, connection state, received lines, request/reply pairing.
 using System;
-using System.Globalization;
 using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
@@ -37,7 +36,7 @@ namespace SoldeNiaTools.Communicators
         protected SerialAppender Appender { get; }
 
         /// <summary>Connects to the given address (after leaving the current link); true when connected.</summary>
-        public virtual async Task<bool> ConnectAsync(CommunicatorAddress address)
+        public async Task<bool> ConnectAsync(CommunicatorAddress address)
         {
             if (IsConnected) await DisconnectAsync();
             Address = address;
@@ -151,14 +150,10 @@ namespace SoldeNiaTools.Communicators
 
         protected void OnNotify(string message, MessageTypes type) => Notify?.Invoke(this, new NotifyEventArgs(message, type));
 
-        /// <summary>The address as an end point: an EthernetAddress, or the "IP_ADDRESS" and "PORT" values.</summary>
+        /// <summary>The EthernetAddress as an end point.</summary>
         protected IPEndPoint NetworkEndPoint()
-        {
-            if (Address is EthernetAddress ethernet) return new IPEndPoint(ethernet.Address, ethernet.Port);
-            if (Address != null && Address.TryGetValue("IP_ADDRESS", out var ip) && Address.TryGetValue("PORT", out var port))
-                return new IPEndPoint(IPAddress.Parse(ip), int.Parse(port, CultureInfo.InvariantCulture));
-            throw new InvalidOperationException("No network address to connect to.");
-        }
+            => Address is EthernetAddress ethernet ? new IPEndPoint(ethernet.Address, ethernet.Port)
+                : throw new InvalidOperationException("No network address to connect to.");
 
         private void SetConnected(bool value)
         {

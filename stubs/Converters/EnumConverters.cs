@@ -6,7 +6,7 @@ using SoldeNiaTools.Interfaces;
 namespace SoldeNiaTools.Converters
 {
     /// <summary>Reads an enum member by name (any case), by number, or by name with a leading "_" (e.g. "360p60").</summary>
-    public abstract class StringToEnum<TEnum> : IConvert, IPropertyConverter
+    public abstract class StringToEnum<TEnum> : IConvert
         where TEnum : struct
     {
         public bool TryConvert(string value, out object result)
@@ -17,15 +17,6 @@ namespace SoldeNiaTools.Converters
             if (!Enum.TryParse(value, true, out TEnum parsed) && !Enum.TryParse("_" + value, true, out parsed)) return false;
             result = parsed;
             return true;
-        }
-
-        public bool TryConvert(object value, out object result)
-        {
-            if (value is TEnum) {
-                result = value;
-                return true;
-            }
-            return TryConvert(value?.ToString(), out result);
         }
     }
 

@@ -25,13 +25,6 @@ namespace SoldeNiaTools.Extras
 
         public bool ContainsKey(TKey key) => IndexOf(key) >= 0;
 
-        public bool Remove(TKey key)
-        {
-            var index = IndexOf(key);
-            if (index >= 0) RemoveAt(index);
-            return index >= 0;
-        }
-
         public bool TryGetValue(TKey key, out TValue value)
         {
             var index = IndexOf(key);

@@ -10,8 +10,6 @@ namespace SoldeNiaTools.Models
             this["NAME"] = name ?? string.Empty;
         }
 
-        public string Name => this["NAME"];
-
-        public override string ToString() => Name;
+        public override string ToString() => this["NAME"];
     }
 }

@@ -41,7 +41,7 @@ namespace SoldeNiaTools.Services
                 .GetProperty(property.Name, BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)?.GetSetMethod(true);
 
         /// <summary>The text before the first '=' names the property, the rest of the line (trimmed) is its value: through the
-        /// property's [Converter] (IConvert) or [PropertyConverter] (IPropertyConverter), else read as the property's type.
+        /// IConvert that the property's [Converter] or [PropertyConverter] names, else read as the property's type.
         /// Values that don't convert are skipped; all sets of one line run in one dispatcher call.</summary>
         private void Route(string line)
         {
@@ -95,11 +95,7 @@ namespace SoldeNiaTools.Services
                 ?? property.GetCustomAttribute<PropertyConverterAttribute>(true)?.ConverterType;
             if (converterType == null) return TextConversion.TryConvert(text, property.PropertyType, out value);
 
-            var converter = Activator.CreateInstance(converterType, true);
-            object result = null;
-            var converted = converter is IConvert convert ? convert.TryConvert(text, out result)
-                : converter is IPropertyConverter propertyConverter && propertyConverter.TryConvert(text, out result);
-            if (!converted) return false;
+            if (!(Activator.CreateInstance(converterType, true) is IConvert converter) || !converter.TryConvert(text, out var result)) return false;
             if (result == null || property.PropertyType.IsInstanceOfType(result)) {
                 value = result;
                 return true;

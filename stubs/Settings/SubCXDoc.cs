@@ -15,17 +15,14 @@ namespace SoldeNiaTools.Settings
         private readonly object gate = new object();
         private XDocument document;
         private string path;
-        private bool append;
 
         public SubCXDoc(string file, bool append) => Open(file, append);
 
-        /// <summary>Reads the file (relative to the working folder) if it exists; with append, each Update adds an
-        /// entry instead of replacing the key's entry, and TryLoad reads the latest one.</summary>
+        /// <summary>Reads the file (relative to the working folder) if it exists; the callers never append, so each Update replaces the key's entry.</summary>
         public void Open(string file, bool append)
         {
             lock (gate) {
                 path = Path.GetFullPath(file);
-                this.append = append;
                 document = null;
                 if (File.Exists(path)) {
                     try {
@@ -51,8 +48,8 @@ namespace SoldeNiaTools.Settings
         public void Update(string key, string value)
         {
             lock (gate) {
-                var existing = append ? null : Entries(key).ToList();
-                if (existing == null || existing.Count == 0) {
+                var existing = Entries(key).ToList();
+                if (existing.Count == 0) {
                     document.Root.Add(new XElement(Entry, new XAttribute(NameAttribute, key), value ?? string.Empty));
                 }
                 else {

@@ -10,7 +10,7 @@ namespace SoldeNiaTools.ViewModels
     public class WindowViewModel
     {
         public WindowViewModel(ISettingsService settings, IDialogService dialogService, IHelpService helpService, Action<ExitEventHandler> onExit,
-            ICommunicator communicator, int width = 1280, int height = 720, string title = "")
+            ICommunicator communicator, int width, int height, string title)
         {
         }
     }

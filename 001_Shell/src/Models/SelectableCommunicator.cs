@@ -41,7 +41,7 @@ namespace SoldeNiaRayfinControl.Models
 
         public IReadOnlyList<ICommunicator> Communicators => _communicators;
 
-        public ICommunicator Selected => _communicators[_selectedIndex];
+        private ICommunicator Selected => _communicators[_selectedIndex];
 
         public CommunicatorAddress Address => Selected.Address;
 

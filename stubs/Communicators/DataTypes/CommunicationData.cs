@@ -1,4 +1,4 @@
-// Stand-in for the outside library's message type: the text to send, with an optional name and reply time-out.
+// Stand-in for the outside library's message type: the text to send and its reply time-out (the name is not read).
 namespace SoldeNiaTools.Communicators.DataTypes
 {
     public class CommunicationData
@@ -15,12 +15,9 @@ namespace SoldeNiaTools.Communicators.DataTypes
 
         public CommunicationData(string name, int timeoutMs, string payload)
         {
-            Name = name;
             Timeout = timeoutMs;
             Payload = payload;
         }
-
-        public string Name { get; }
 
         public int Timeout { get; }
 

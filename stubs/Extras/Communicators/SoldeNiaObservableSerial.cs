@@ -1,6 +1,5 @@
 // Stand-in for the outside library's serial-port communicator (System.IO.Ports): text out with a suffix, lines in.
 using System;
-using System.Globalization;
 using System.IO;
 using System.IO.Ports;
 using System.Threading.Tasks;
@@ -13,11 +12,10 @@ namespace SoldeNiaTools.Extras.Communicators
     {
         private SerialPort port;
 
-        public SoldeNiaObservableSerial(string portName, int baudRate = 9600)
+        public SoldeNiaObservableSerial(string portName)
         {
             PortName = portName;
-            BaudRate = baudRate;
-            Address = new SerialAddress(portName, baudRate);
+            Address = new SerialAddress(portName, BaudRate);
         }
 
         protected SoldeNiaObservableSerial(SerialAppender appender)
@@ -33,14 +31,6 @@ namespace SoldeNiaTools.Extras.Communicators
 
         /// <summary>Written after each payload.</summary>
         public string Append { get; set; } = "\n";
-
-        /// <summary>The address's port name ("NAME") and, when it has one, "BAUD_RATE" become <see cref="PortName"/> and <see cref="BaudRate"/>.</summary>
-        public override Task<bool> ConnectAsync(CommunicatorAddress address)
-        {
-            if (address != null) PortName = address.Name;
-            if (address != null && address.TryGetValue("BAUD_RATE", out var baud)) BaudRate = int.Parse(baud, CultureInfo.InvariantCulture);
-            return base.ConnectAsync(address);
-        }
 
         protected override Task OpenAsync()
         {

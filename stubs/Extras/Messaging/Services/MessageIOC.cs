@@ -12,7 +12,7 @@ namespace SoldeNiaTools.Extras.Messaging.Services
 
         public static MessageIOC Instance { get; } = new MessageIOC();
 
-        /// <summary>Registers a receiver (a dialog service or an Action of NotifyEventArgs) for one kind; a null filter takes all.</summary>
+        /// <summary>Registers a receiver (a dialog service) for one kind; a null filter takes all.</summary>
         public void Add(MessageTypes type, object receiver, Predicate<NotifyEventArgs> filter)
         {
             lock (receivers) receivers.Add(Tuple.Create(type, receiver, filter));
@@ -25,7 +25,6 @@ namespace SoldeNiaTools.Extras.Messaging.Services
             lock (receivers) matching = receivers.FindAll(r => r.Item1 == e.MessageType && (r.Item3 == null || r.Item3(e))).ToArray();
             foreach (var r in matching) {
                 if (r.Item2 is IDialogService dialog) dialog.Show(e.Message, sender?.ToString() ?? string.Empty);
-                else if (r.Item2 is Action<NotifyEventArgs> action) action(e);
             }
         }
     }

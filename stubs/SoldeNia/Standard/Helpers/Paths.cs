@@ -8,17 +8,16 @@ namespace SoldeNia.Standard.Helpers
         public enum FileSystem
         {
             Windows,
-            Unix,
         }
 
         /// <summary>A file or folder name: no separators, no reserved characters, no control characters.</summary>
         public static string RemoveIllegalFileOrFolderCharacters(string name, FileSystem fileSystem, bool trim)
-            => Clean(name, fileSystem == FileSystem.Windows ? "<>:\"/\\|?*" : "/", trim);
+            => Clean(name, "<>:\"/\\|?*", trim);
 
-        /// <summary>A path: separators stay; on Windows ':' stays only after a drive letter.</summary>
+        /// <summary>A path: separators stay; ':' stays only after a drive letter.</summary>
         public static string RemoveIllegalPathCharacters(string path, FileSystem fileSystem, bool trim)
         {
-            if (fileSystem != FileSystem.Windows || path == null) return Clean(path, string.Empty, trim);
+            if (path == null) return null;
             var drive = path.Length >= 2 && char.IsLetter(path[0]) && path[1] == ':' ? path.Substring(0, 2) : string.Empty;
             return drive + Clean(path.Substring(drive.Length), "<>:\"|?*", trim);
         }
