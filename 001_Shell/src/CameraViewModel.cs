@@ -673,11 +673,7 @@ public sealed partial class CameraViewModel : ObservableObject, INotifier
         await _communicator.SendAsync($"{nameof(ExposureValue)}={ExposureValue}");
     }
 
-    private void ExposureUp()
-    {
-        ExposureValue = Math.Min(MaxExposureValue, ExposureValue + 1);
-        _communicator.SendAsync($"{nameof(ExposureValue)}={ExposureValue}");
-    }
+    private void ExposureUp() => SetExposure(Math.Min(MaxExposureValue, ExposureValue + 1));
 
     private void SetExposure(bool auto)
     {
