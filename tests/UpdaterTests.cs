@@ -16,8 +16,8 @@ public sealed class UpdaterTests : IDisposable
     private const string C10 = "ro.build.display.id=12.7.0\nro.serialno=S1\nro.boot.bootloader=B1\n";
     private const string C15 = "ro.build.display.id=12.16.0\nro.serialno=S2\nro.boot.bootloader=B1\n";
 
-    // The image's bootloader line comes last: the program's pattern keeps everything after "=".
-    private const string Image = "ro.build.display.id=12.7.1\nro.bootloader=M01";
+    private const string Image = "ro.bootloader=M01\nro.build.display.id=12.7.1\nro.serialno=S9\n";
+    private const string C15Image = "ro.build.version.oculus.os.version_string=12.16.0\nro.bootloader=M01\nro.serialno=S9\n";
 
     private readonly string _root = Path.Combine(Path.GetTempPath(), "updater-" + Guid.NewGuid().ToString("N"));
 
@@ -27,15 +27,17 @@ public sealed class UpdaterTests : IDisposable
 
     public void Dispose() => Directory.Delete(_root, true);
 
-    [Fact]
-    public void FullImageIsCheckedThenInstalled()
+    [Theory]
+    [InlineData(C10, Image, "12.7.0: installing image.rayfin on C10 camera 127.0.0.2")]
+    [InlineData(C15, C15Image, "12.16.0: installing image.rayfin on C15 camera 127.0.0.2")]
+    public void FullImageIsCheckedThenInstalled(string buildProp, string image, string message)
     {
-        var camera = Camera("127.0.0.2", C10);
+        var camera = Camera("127.0.0.2", buildProp);
 
-        var output = Run(string.Empty, "127.0.0.2", ImageFile(Image));
+        var output = Run(string.Empty, "127.0.0.2", ImageFile(image));
 
-        Assert.Contains("12.7.0: installing image.rayfin on C10 camera 127.0.0.2", output);
-        Assert.Equal(Image, File.ReadAllText(Path.Combine(camera, "build.prop")));
+        Assert.Contains(message, output);
+        Assert.Equal(image, File.ReadAllText(Path.Combine(camera, "build.prop")));
     }
 
     [Theory]

@@ -260,7 +260,7 @@ internal sealed partial class CameraUpdater
                 }
                 else if (((FileInfo)target).Extension.Equals(".rayfin", StringComparison.InvariantCultureIgnoreCase)) {
                     var getType = GetRayfinType(_superIp);
-                    var targetVersion = GetVersion((FileInfo)target, "ro.build.version.oculus.os.version_string=([^(]+)");
+                    var targetVersion = GetVersion((FileInfo)target, "ro.build.version.oculus.os.version_string=([^(\r\n]+)");
                     // Only 12.7.0 and 12.16.0 map to a camera type; any other image version gives
                     // NONE.
                     var getVersionType = targetVersion == "12.7.0" ? CameraType.C10 : targetVersion == "12.16.0" ? CameraType.C15 : CameraType.NONE;
@@ -294,7 +294,7 @@ internal sealed partial class CameraUpdater
                         // package's ro.bootloader, defaulting to "EMMC", must match, or the tool
                         // quits before touching the device.
                         var targetDev = dev == "Unknown" ? "EMMC" : "M01";
-                        var targetBoot = GetVersion((FileInfo)target, "ro.bootloader=([^(]+)");
+                        var targetBoot = GetVersion((FileInfo)target, "ro.bootloader=([^(\r\n]+)");
                         if (string.IsNullOrEmpty(targetBoot)) {
                             targetBoot = "EMMC";
                         }
