@@ -1,4 +1,4 @@
-// Shared part of the stand-in communicators (TCP, UDP, serial): events, connection state, received lines, request/reply pairing.
+// Stand-in for the outside library's communicator base: shared part of the TCP, UDP and serial communicator stand-ins (events, connection state, received lines, request/reply pairing).
 using System;
 using System.Net;
 using System.Threading;

@@ -95,12 +95,7 @@ namespace SoldeNiaTools.Services
                 ?? property.GetCustomAttribute<PropertyConverterAttribute>(true)?.ConverterType;
             if (converterType == null) return TextConversion.TryConvert(text, property.PropertyType, out value);
 
-            if (!(Activator.CreateInstance(converterType, true) is IConvert converter) || !converter.TryConvert(text, out var result)) return false;
-            if (result == null || property.PropertyType.IsInstanceOfType(result)) {
-                value = result;
-                return true;
-            }
-            return TextConversion.TryConvert(TextConversion.ToText(result), property.PropertyType, out value);
+            return Activator.CreateInstance(converterType, true) is IConvert converter && converter.TryConvert(text, out value);
         }
     }
 }

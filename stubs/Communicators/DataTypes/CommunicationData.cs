@@ -24,7 +24,5 @@ namespace SoldeNiaTools.Communicators.DataTypes
         public string Payload { get; }
 
         public static explicit operator CommunicationData(string payload) => new CommunicationData(payload);
-
-        public override string ToString() => Payload;
     }
 }

@@ -1,6 +1,4 @@
 // Stand-in for the outside library's fraction (shutter speeds such as 1/100).
-using System.Globalization;
-
 namespace SoldeNia.Core.Models
 {
     public sealed class Fraction
@@ -18,7 +16,5 @@ namespace SoldeNia.Core.Models
         public override bool Equals(object obj) => obj is Fraction f && f.Numerator == Numerator && f.Denominator == Denominator;
 
         public override int GetHashCode() => (Numerator * 397 ^ Denominator).GetHashCode();
-
-        public override string ToString() => Numerator.ToString(CultureInfo.InvariantCulture) + "/" + Denominator.ToString(CultureInfo.InvariantCulture);
     }
 }
