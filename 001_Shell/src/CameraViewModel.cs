@@ -216,7 +216,10 @@ public sealed partial class CameraViewModel : ObservableObject, INotifier
         }
     }
 
-    public string AppVersion { get => _appVersion; set => Set(() => AppVersion, ref _appVersion, value); }
+    /// <summary>
+    /// A new app or ROM version runs the version check, which waits until all it needs is known.
+    /// </summary>
+    public string AppVersion { get => _appVersion; set { if (Set(() => AppVersion, ref _appVersion, value)) _ = CheckVersionAsync(); } }
 
     /// <summary>
     /// The remaining stills are recalculated even when the value is unchanged. The same applies to
@@ -397,7 +400,7 @@ public sealed partial class CameraViewModel : ObservableObject, INotifier
     public string RomVersion
     {
         get { return _romVersion; }
-        set { Set(() => RomVersion, ref _romVersion, value); }
+        set { if (Set(() => RomVersion, ref _romVersion, value)) _ = CheckVersionAsync(); }
     }
 
     public bool SDIsEnabled { get => _sDIsEnabled; set => Set(() => SDIsEnabled, ref _sDIsEnabled, value); }
@@ -603,7 +606,8 @@ public sealed partial class CameraViewModel : ObservableObject, INotifier
 
     /// <summary>
     /// The property setter fills the properties from the same "Name=Value" lines; here each
-    /// value is also kept in State, and the lines that report an outcome raise their events.
+    /// value is also kept in State, the ISO and shutter lists ("a,b,c") are replaced, and the
+    /// lines that report an outcome raise their events.
     /// </summary>
     private void Communicator_DataReceived(object sender, string data)
     {
@@ -616,8 +620,19 @@ public sealed partial class CameraViewModel : ObservableObject, INotifier
         else if (name == nameof(LastVideoSaved)) VideoSaved?.Invoke(this, value);
         else if (name == nameof(IsRecording)) RecordingStateChanged?.Invoke(this, bool.TryParse(value, out var recording) ? recording : null);
         else if (name == nameof(IsPoweringDown) && bool.TryParse(value, out var poweringDown) && poweringDown) ShutdownRequested?.Invoke(this, EventArgs.Empty);
+        else if (name == nameof(ISOValues)) ReplaceList(ISOValues, value, v => int.TryParse(v, out var iso) ? iso : null);
+        else if (name == nameof(ShutterSpeeds)) ReplaceList(ShutterSpeeds, value, v => new FractionToNanoSeconds().TryConvert(v, out var speed) ? speed : null);
         StatusReceived?.Invoke(this, data);
     }
+
+    /// <summary>
+    /// The entries that parse replace the list, on the dispatcher; the others are skipped.
+    /// </summary>
+    private void ReplaceList<T>(ObservableCollection<T> list, string value, Func<string, object> parse) => _dispatcher.Invoke(() =>
+    {
+        list.Clear();
+        foreach (var item in value.Split(',').Select(v => parse(v.Trim())).OfType<T>()) list.Add(item);
+    });
 
     private void Communicator_IsSendingChanged(object sender, bool isSending) => IsSending = isSending;
 
@@ -629,8 +644,7 @@ public sealed partial class CameraViewModel : ObservableObject, INotifier
 
     /// <summary>
     /// The legacy generation is checked on the app version only, against the required version;
-    /// a ROM version that fails to parse still counts as outdated. A camera app newer than this
-    /// program's own title version is reported as a warning.
+    /// a ROM version that fails to parse still counts as outdated.
     /// </summary>
     private void CheckLegacyVersions(SubCVersion app, SubCVersion rom, SubCVersion requiredApp, SubCVersion titleVersion)
     {
@@ -640,10 +654,6 @@ public sealed partial class CameraViewModel : ObservableObject, INotifier
             {
                 Process.Start(ResourceStrings.Get(222081017), ResourceStrings.Get(222080903));
             }
-        }
-        else if (titleVersion is not null && app > titleVersion)
-        {
-            Notify?.Invoke(this, new NotifyEventArgs($"Camera app {AppVersion} is newer than this program.", MessageTypes.Warning));
         }
     }
 
@@ -667,11 +677,7 @@ public sealed partial class CameraViewModel : ObservableObject, INotifier
         StillsRemaining = Math.Max(0, Math.Floor(freeBytes / bytesPerStill)).ToString(System.Globalization.CultureInfo.InvariantCulture);
     }
 
-    private async Task ExposureDown()
-    {
-        ExposureValue = Math.Max(MinExposureValue, ExposureValue - 1);
-        await _communicator.SendAsync($"{nameof(ExposureValue)}={ExposureValue}");
-    }
+    private async Task ExposureDown() => SetExposure(Math.Max(MinExposureValue, ExposureValue - 1));
 
     private void ExposureUp() => SetExposure(Math.Min(MaxExposureValue, ExposureValue + 1));
 

@@ -62,7 +62,7 @@ public sealed partial class CommunicatorSelectionViewModel : ObservableObject, I
 
     /// <summary>
     /// A link that connects becomes the chosen one, so the panels follow the link the user just
-    /// opened; every change is reported.
+    /// opened.
     /// </summary>
     private void Communicator_IsConnectedChanged(object sender, bool isConnected)
     {
@@ -72,7 +72,6 @@ public sealed partial class CommunicatorSelectionViewModel : ObservableObject, I
             SelectedIndex = index;
             SelectionChanged();
         }
-        Notify?.Invoke(this, new NotifyEventArgs($"{sender} {(isConnected ? "connected" : "disconnected")}", MessageTypes.Information));
     }
 
     private void SelectionChanged() => Communicator.Select(SelectedIndex);

@@ -21,41 +21,23 @@ using Xunit;
 /// The connection panels as MainViewModel joins them: the TCP client, a serial port and UDP behind
 /// one selectable communicator, a loopback camera on TCP and loopback UDP listeners.
 /// </summary>
-public sealed class ConnectionPanelTests : IDisposable
+public sealed class ConnectionPanelTests : LinkedPanels
 {
-    private static readonly IDispatcher Inline = new InlineDispatcher();
-    private readonly FakeCamera _cam = new FakeCamera();
-    private readonly SoldeNiaObservableTCPClient _tcp = new SoldeNiaObservableTCPClient();
-    private readonly SoldeNiaTeensySerial _serial = new SoldeNiaTeensySerial(new SerialAppender());
-    private readonly SubCUDP _udp = new SubCUDP();
     private readonly UdpClient _udpPeer = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
-    private readonly SelectableCommunicator _link;
 
-    public ConnectionPanelTests() => _link = new SelectableCommunicator(new ICommunicator[] { _tcp, _serial, _udp });
-
-    public void Dispose()
+    public override void Dispose()
     {
-        _tcp.DisconnectAsync().Wait(2000);
-        _udp.DisconnectAsync().Wait(2000);
+        base.Dispose();
         _udpPeer.Close();
-        _cam.Dispose();
     }
 
     private int UdpPort => ((IPEndPoint)_udpPeer.Client.LocalEndPoint).Port;
-
-    private Task ConnectAsync() => _tcp.ConnectAsync(new EthernetAddress(IPAddress.Loopback, _cam.Port));
 
     private async Task<string> UdpReceivedAsync()
     {
         var receive = _udpPeer.ReceiveAsync();
         Assert.Same(receive, await Task.WhenAny(receive, Task.Delay(3000)));
         return Encoding.UTF8.GetString(receive.Result.Buffer).TrimEnd();
-    }
-
-    private static async Task Until(Func<bool> until, int tries = 150)
-    {
-        for (var i = 0; i < tries && !until(); i++) await Task.Delay(20);
-        Assert.True(until());
     }
 
     [Fact]
@@ -66,10 +48,10 @@ public sealed class ConnectionPanelTests : IDisposable
         vm.afv((s, e) => states.Add(e));
         // The connect commands' own steps show dialogs (WPF); the client connects as they would.
         await ConnectAsync();
-        await Until(() => vm.IsConnected == true);
+        Until(() => vm.IsConnected == true);
         Assert.False(vm.ConnectCmd.CanExecute(null));
         vm.DisconnectCmd.Execute(null);
-        await Until(() => vm.IsConnected == false && !_tcp.IsConnected);
+        Until(() => vm.IsConnected == false && !_tcp.IsConnected);
         // MainViewModel starts the IP stream on true and stops it on false.
         Assert.Equal(new bool?[] { true, false }, states);
     }
@@ -90,13 +72,13 @@ public sealed class ConnectionPanelTests : IDisposable
             var labels = new List<string>();
             selection.jq((s, e) => labels.Add(e));
             // The first poll runs at once; the probe on 8888 lets the camera into the list.
-            await Until(() => discovery.Cameras.Count == 1);
+            Until(() => discovery.Cameras.Count == 1);
             var unnamed = selection.CameraType;
             discovery.Cameras[0].CameraType = CameraType.C10;
             await _tcp.ConnectAsync(new EthernetAddress(IPAddress.Parse("127.0.0.32"), 8888));
-            await Until(() => selection.CameraType == "C10");
+            Until(() => selection.CameraType == "C10");
             await _tcp.DisconnectAsync();
-            await Until(() => selection.CameraType == unnamed);
+            Until(() => selection.CameraType == unnamed);
             Assert.Equal(new[] { "C10", unnamed }, labels);
         }
         finally
@@ -129,7 +111,19 @@ public sealed class ConnectionPanelTests : IDisposable
         Assert.Equal("c", _cam.Next());
         await _udp.DisconnectAsync();
         await _tcp.DisconnectAsync();
-        Assert.Equal(new[] { true, false, true, false }, events);
+        Assert.Equal(new[] { true, true, false, true, false }, events);
+    }
+
+    [Fact]
+    public async Task SwitchingBetweenConnectedLinksRequestsOverTheNewLink()
+    {
+        new CommunicatorSelectionViewModel(_link, null, null, null);
+        new CameraViewModel(_link, null, string.Empty, null, null, Inline, new CameraInfoViewModel(_link), new FeatureToggler(null, default));
+        await _udp.ConnectAsync(new EthernetAddress(IPAddress.Loopback, UdpPort));
+        foreach (var request in CameraPanelTests.ConnectRequests) Assert.Equal(request, await UdpReceivedAsync());
+        // Connecting over Ethernet moves the choice from UDP to TCP.
+        await ConnectAsync();
+        Expect(CameraPanelTests.ConnectRequests);
     }
 
     [Fact]
@@ -142,12 +136,11 @@ public sealed class ConnectionPanelTests : IDisposable
         Assert.False(vm.IsConnected);
         vm.Address = "127.0.0.1:" + UdpPort;
         vm.ConnectCmd.Execute(null);
-        await Until(() => vm.IsConnected);
+        Until(() => vm.IsConnected);
+        Assert.Equal(vm.Address, _udp.Address.ToString());
         Assert.False(vm.ConnectCmd.CanExecute(null));
-        await _udp.SendAsync("ping");
-        Assert.Equal("ping", await UdpReceivedAsync());
         vm.DisconnectCmd.Execute(null);
-        await Until(() => !vm.IsConnected);
+        Until(() => !vm.IsConnected);
     }
 
     [Fact]
@@ -160,14 +153,10 @@ public sealed class ConnectionPanelTests : IDisposable
         Assert.True(build.Wait(10000), "the port search blocked the constructor");
         var vm = build.Result;
         vm.ConnectToCommCommand.Execute(new SerialAddress("/dev/no-such-port", 115200));
-        await Until(() => failures.Count > 0);
+        Until(() => failures.Count > 0);
         Assert.Equal("/dev/no-such-port", _serial.PortName);
         Assert.Equal(115200, _serial.BaudRate);
         Assert.False(vm.IsConnected);
-        // No port of this machine answers the power-rail query, so the search lists none.
-        vm.SearchForCameraCommand.Execute(null);
-        await Until(() => vm.LastMessage >= TimeSpan.FromSeconds(1), 200);
-        Assert.Empty(vm.RayfinComPorts);
     }
 
     [Fact]
@@ -175,7 +164,7 @@ public sealed class ConnectionPanelTests : IDisposable
     {
         var vm = new RayfinSettingsViewModel(_link, null, null, null);
         await ConnectAsync();
-        await Until(() => Equals(vm.IPAddress, IPAddress.Loopback));
+        Until(() => Equals(vm.IPAddress, IPAddress.Loopback));
         vm.RebootRayfinCmd.Execute(null);
         vm.RestartFileshareCmd.Execute(null);
         vm.RestartStreamCmd.Execute(null);

@@ -1,8 +1,10 @@
 using System;
+using System.IO;
 using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
 using SoldeNiaRayfinControl.Models;
+using SoldeNiaTools.Communicators;
 using SoldeNiaTools.Communicators.Interfaces;
 using SoldeNiaTools.Extras.Communicators;
 using SoldeNiaTools.Interfaces;
@@ -12,25 +14,29 @@ using Xunit;
 
 /// <summary>
 /// Panels as MainViewModel joins them: a selectable communicator over a TCP client linked to a
-/// loopback camera, and a property setter routing the camera's "Name=value" replies into them.
+/// loopback camera, a serial port and UDP, and a property setter routing the camera's
+/// "Name=value" replies into them.
 /// </summary>
 public abstract class LinkedPanels : IDisposable
 {
     protected static readonly IDispatcher Inline = new InlineDispatcher();
     protected readonly FakeCamera _cam = new FakeCamera();
     protected readonly SoldeNiaObservableTCPClient _tcp = new SoldeNiaObservableTCPClient();
+    protected readonly SoldeNiaTeensySerial _serial = new SoldeNiaTeensySerial(new SerialAppender());
+    protected readonly SubCUDP _udp = new SubCUDP();
     protected readonly SelectableCommunicator _link;
     protected readonly PropertySetter _setter;
 
     protected LinkedPanels()
     {
-        _link = new SelectableCommunicator(new ICommunicator[] { _tcp });
+        _link = new SelectableCommunicator(new ICommunicator[] { _tcp, _serial, _udp });
         _setter = new PropertySetter(_link, Inline) { UseBoundary = true, MatchBeginning = true };
     }
 
     public virtual void Dispose()
     {
         _tcp.DisconnectAsync().Wait(2000);
+        _udp.DisconnectAsync().Wait(2000);
         _cam.Dispose();
     }
 
@@ -53,6 +59,21 @@ public abstract class LinkedPanels : IDisposable
     {
         for (var i = 0; i < 150 && !until(); i++) Thread.Sleep(20);
         Assert.True(until(), because);
+    }
+
+    /// <summary>
+    /// Runs a step whose property setter ends in RelayCommand.RaiseCanExecuteChanged, which needs
+    /// WPF: under Mono that last call throws after the value was sent and stored.
+    /// </summary>
+    protected static void WpfTail(Action step)
+    {
+        try
+        {
+            step();
+        }
+        catch (Exception e) when ((e.InnerException ?? e) is FileNotFoundException missing && missing.FileName.StartsWith("PresentationCore"))
+        {
+        }
     }
 
     /// <summary>The next received lines, blank ones skipped.</summary>

@@ -35,21 +35,6 @@ public sealed class PanelTests : LinkedPanels
 
     private void ExpectHead(string command) => Expect(command.Select(c => Head + c).ToArray());
 
-    /// <summary>
-    /// Runs a step whose property setter ends in RelayCommand.RaiseCanExecuteChanged, which needs
-    /// WPF: under Mono that last call throws after the value was sent and stored.
-    /// </summary>
-    private static void WpfTail(Action step)
-    {
-        try
-        {
-            step();
-        }
-        catch (Exception e) when ((e.InnerException ?? e) is FileNotFoundException missing && missing.FileName.StartsWith("PresentationCore"))
-        {
-        }
-    }
-
     [Fact]
     public async Task Job01_PanTiltPanelMoves()
     {

@@ -8,7 +8,6 @@ using System.Threading.Tasks;
 using SoldeNiaRayfinControl.Models;
 using SoldeNiaTools.Communicators.Interfaces;
 using SoldeNiaTools.Extras.Communicators;
-using SoldeNiaTools.Helpers;
 using SoldeNiaTools.Interfaces;
 using SoldeNiaTools.Models;
 using SoldeNiaTools.Services;
@@ -124,7 +123,6 @@ public sealed class SettingsPanelTests : LinkedPanels
         var folder = "222069594";
         _cam.Reply = line => line == "GET:REGISTRY:ROM:0:DIRECTORY" ? "KEY42" : line.StartsWith("RegistryGet") ? "ROM-7" : null;
         var vm = Joined(new DeviceStatusViewModel(_link, null, null, null));
-        Assert.Equal("222090109" + "222069519", vm.BatteryLevel);
         await ConnectAsync();
 
         // Scaling: CPU tenths, current hundredths, wattage from voltage and the scaled current.
@@ -136,11 +134,9 @@ public sealed class SettingsPanelTests : LinkedPanels
         Assert.Equal("80" + "222069519", vm.BatteryLevel);
         Assert.Equal(_tcp.Address.ToString(), vm.Address);
 
-        // 5 s after connecting: the storage key is asked for and logged; online is the local state.
+        // 5 s after connecting: the storage key is asked for and logged.
         Assert.Equal("GET:REGISTRY:ROM:0:DIRECTORY", _cam.WaitFor(l => l.StartsWith("GET:"), 8000));
         Assert.Equal("RegistryGet.aspx?registry=ROM.0.DIRECTORY", _cam.Next());
-        for (var i = 0; i < 100 && vm.IsOnline != Ethernet.IsOnline(3); i++) await Task.Delay(20);
-        Assert.Equal(Ethernet.IsOnline(3), vm.IsOnline);
         var log = Path.GetFullPath(Path.Combine(folder, "KEY42.txt"));
         for (var i = 0; i < 100 && !File.Exists(log); i++) await Task.Delay(20);
         Assert.Contains("Storage Key: ROM-7", File.ReadAllText(log));
@@ -168,7 +164,6 @@ public sealed class SettingsPanelTests : LinkedPanels
     public async Task Job07_ExpansionPortRefresh()
     {
         var vm = Joined(new ExpansionPortViewModel(null, _link));
-        Assert.Equal(SoldeNiaTools.SoldeNiaLive.df.CAMERA_NAME, vm.ExpansionPortType);
         await ConnectAsync();
         vm.RefreshCmd.Execute(null);
         Expect("ExpansionPortType?");

@@ -48,14 +48,14 @@ namespace SoldeNiaRayfinControl.Models
         public bool IsConnected => Selected.IsConnected;
 
         /// <summary>
-        /// Makes the link at <paramref name="index"/> the selected one. When the new link's
-        /// connection state differs from the old one's, IsConnectedChanged tells listeners.
+        /// Makes the link at <paramref name="index"/> the selected one. When it is another link,
+        /// IsConnectedChanged tells listeners the new link's state.
         /// </summary>
         public void Select(int index)
         {
-            var wasConnected = IsConnected;
+            var moved = index != _selectedIndex;
             _selectedIndex = index;
-            if (IsConnected != wasConnected)
+            if (moved)
             {
                 IsConnectedChanged?.Invoke(this, IsConnected);
             }
@@ -72,7 +72,5 @@ namespace SoldeNiaRayfinControl.Models
         public Task<string> SendSyncAsync(CommunicationData data) => Selected.SendSyncAsync(data);
 
         public Task<string> RequestResponseAsync(string data) => Selected.RequestResponseAsync(data);
-
-        public override string ToString() => Selected.ToString();
     }
 }

@@ -21,7 +21,6 @@ namespace App.Shell
     public sealed partial class MainApplication : System.Windows.Application
     {
         readonly DispatcherTimer updateTimer;
-        private static readonly object refreshLock = new object();
         private static string primaryConfig;
         private static string romVersion;
 
@@ -122,19 +121,15 @@ namespace App.Shell
 
         /// <summary>
         /// Re-reads the required app and ROM versions from the version file, so a file replaced
-        /// while the program runs is picked up by the next camera version check. The first call
-        /// runs on a pool thread, so the lock keeps it from overlapping a timer tick; a missing
-        /// file or key leaves the known values as they are.
+        /// while the program runs is picked up by the next camera version check. A missing file or
+        /// key leaves the known values as they are.
         /// </summary>
         private void brz()
         {
-            lock (refreshLock)
-            {
-                if (!System.IO.File.Exists(ResourceStrings.agp(222101042))) return;
-                var lcd = JsonConvert.DeserializeObject<Dictionary<string, string>>(System.IO.File.ReadAllText(ResourceStrings.agp(222101042)));
-                if (lcd.TryGetValue(ResourceStrings.agp(222101014), out var config)) SetPrimaryConfig(config);
-                if (lcd.TryGetValue(ResourceStrings.agp(222101477), out var rom)) RomVersion = rom;
-            }
+            if (!System.IO.File.Exists(ResourceStrings.agp(222101042))) return;
+            var lcd = JsonConvert.DeserializeObject<Dictionary<string, string>>(System.IO.File.ReadAllText(ResourceStrings.agp(222101042)));
+            if (lcd.TryGetValue(ResourceStrings.agp(222101014), out var config)) SetPrimaryConfig(config);
+            if (lcd.TryGetValue(ResourceStrings.agp(222101477), out var rom)) RomVersion = rom;
         }
 
         [DllImport("user32.dll")]
