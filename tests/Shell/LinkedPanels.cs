@@ -62,8 +62,8 @@ public abstract class LinkedPanels : IDisposable
     }
 
     /// <summary>
-    /// Runs a step whose property setter ends in RelayCommand.RaiseCanExecuteChanged, which needs
-    /// WPF: under Mono that last call throws after the value was sent and stored.
+    /// Runs a step whose property setter calls RelayCommand.RaiseCanExecuteChanged, which needs
+    /// WPF: under Mono that call throws once the value is stored (and, in most setters, sent).
     /// </summary>
     protected static void WpfTail(Action step)
     {
