@@ -118,12 +118,12 @@ public sealed partial class BurstSettingsViewModel : ObservableObject
         get => _imageFormat;
         set
         {
-            // Null becomes "Raw", and the next check then turns any value containing "Raw" into
-            // "JPEG", so this property only ever holds "JPEG" or a non-Raw value.
+            // Null becomes "Raw", and any value beginning with "Raw" is held as "Raw", as
+            // UpdateImageFormatAsync sends it.
             if (value == null)
                 value = "Raw"; //Default value
-            if (value.Contains("Raw"))
-                value = "JPEG"; //If trying to change to raw, change to JPEG. This should not happen anymore
+            if (value.StartsWith("Raw"))
+                value = "Raw";
 
             Set(ref _imageFormat, value);
         }
@@ -249,9 +249,8 @@ public sealed partial class BurstSettingsViewModel : ObservableObject
         if (value.StartsWith("Raw"))
             value = "Raw";
 
-        // The send is not awaited, so the resolution list toggles straight away without waiting
-        // for the camera.
-        _communicator.SendAsync("set_resolutions " + value);
+        // The resolution list toggles once the send has gone out.
+        await _communicator.SendAsync("set_resolutions " + value);
         ShowJpgResolutions = value == "Raw" ? false : true;
     }
 

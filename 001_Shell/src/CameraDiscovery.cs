@@ -37,6 +37,8 @@ public static partial class CameraDiscovery
                 ++numTries;
             }
         });
+        // The polling is over, so the rebooting dialog goes.
+        updateProgressDialog.Close();
         // This is raised whether or not the camera ever reported ready, so handlers cannot treat
         // it as success.
         readFinishedMessageReturned?.Invoke(null, new EventArgs());

@@ -384,7 +384,7 @@ public sealed partial class CameraViewModel : ObservableObject, INotifier
 
     [PropertyConverter(typeof(StringToVideoFormat))]
     [Converter(typeof(StringToVideoFormat))]
-    public VideoFormat Preset { get => _preset; set { Set(() => Preset, ref _preset, value); Is4K = value == VideoFormat._360p60; } }
+    public VideoFormat Preset { get => _preset; set { Set(() => Preset, ref _preset, value); Is4K = value == VideoFormat._2160p30; } }
 
     [Converter(typeof(StringToTimeSpan))]
     public TimeSpan RecordingDuration { get => _recordingDuration; set => Set(() => RecordingDuration, ref _recordingDuration, value); }

@@ -53,8 +53,8 @@ public sealed partial class EventLogViewModel
 	private async void LogEventAsync()
 	{
 		// Any marker already typed into the description is removed before the single marker is
-		// added, so it never appears twice.
-		await _communicator?.SendAsync($"Event={EventTitle}What_Happened%3A%20{EventDescription.Replace("What_Happened%3A%20", string.Empty)}");
+		// added, so it never appears twice; no description yet sends the marker alone.
+		await _communicator?.SendAsync($"Event={EventTitle}What_Happened%3A%20{EventDescription?.Replace("What_Happened%3A%20", string.Empty)}");
 	}
 
 	//PUBLIC PROPERTIES

@@ -95,24 +95,27 @@ public sealed partial class FocusViewModel : ObservableObject
             // Runs only when the mode actually changes.
             if (Set(ref _isManualFocus, value))
             {
-                // Re-derives focus from the last auto focus state alone; this check is
-                // case-sensitive and ignores the new mode.
-                IsFocused = AutoFocusState?.Contains("completed") ?? false;
+                // The same rule as in AutoFocusState, with the new mode.
+                IsFocused = value || (AutoFocusState?.ToLower().Contains("completed") ?? false);
             }
         }
     }
 
     /// <summary>
-    /// As async void, any exception from SendAsync is not returned to the command that invoked it.
+    /// Far and near step the focus distance by the focus step, within 0 and the maximum, and send
+    /// the new distance. As async void, any exception from SendAsync is not returned to the
+    /// command that invoked it.
     /// </summary>
     private async void FocusFar()
     {
-        await _communicator.SendAsync("/Device/{RayProductName}/Media/Operation.trans_zoom");
+        FocusDistance = (float) System.Math.Min(FocusDistance + _focusStep, _maximumFocusDistance);
+        await _communicator.SendAsync("/Device/{RayProductName}/Media/Operation.trans_zoom=" + FocusDistance.ToString(System.Globalization.CultureInfo.InvariantCulture));
     }
 
     private async void FocusNear()
     {
-        await _communicator.SendAsync("/Device/{RayProductName}/Media/Operation.trans_zoom");
+        FocusDistance = (float) System.Math.Max(FocusDistance - _focusStep, 0);
+        await _communicator.SendAsync("/Device/{RayProductName}/Media/Operation.trans_zoom=" + FocusDistance.ToString(System.Globalization.CultureInfo.InvariantCulture));
     }
 
     /// <summary>

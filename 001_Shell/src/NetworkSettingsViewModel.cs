@@ -173,9 +173,9 @@ public sealed class NetworkSettingsViewModel : GalaSoft.MvvmLight.ObservableObje
 				SubnetMask = dict[nameof(SubnetMask)];
 			}
 		}
-		catch (Exception)
+		catch (Exception ex)
 		{
-			System.Console.WriteLine(e);
+			System.Console.WriteLine(ex);
 		}
 	}
 

@@ -305,8 +305,8 @@ public sealed partial class PanTiltViewModel : ObservableObject, SoldeNiaTools.M
     }
 
     /// <summary>
-    /// Because this is async void, callers can't await it or catch its exceptions. An exception
-    /// thrown mid-send would leave _Blocking set to true.
+    /// Because this is async void, callers can't await it; an exception thrown mid-send is told
+    /// through Notify, and _Blocking is cleared either way.
     /// </summary>
     private async void SendCharacter(string commandText)
     {
@@ -332,42 +332,51 @@ public sealed partial class PanTiltViewModel : ObservableObject, SoldeNiaTools.M
             _Blocking = true;
         }
 
-        foreach (char l in commandText)
+        try
         {
-            // The character's code in lowercase hex is passed along with the framed text
-            // "#P2301616A" plus the character. For example, 'A' gives "41".
-            string w = String.Format("{0:x}", l);
-            int ii = 0;
-            string respuesta;
-
-            // Each character is resent while the reply differs from "#P" followed by that
-            // character, up to 5 retries after the first try. Once ii reaches 5, the loop ends
-            // even if the last reply matched.
-            while ((respuesta = await PanTilt.Communicator.SendSyncAsync(new CommunicationData(w, String.Format("#P2301616A{0}", l)))) != "#P" + l.ToString() && ii < 5)
+            foreach (char l in commandText)
             {
-                Console.WriteLine(ResourceStrings.Get(222079780));
-                // Thread.Sleep blocks whichever thread runs this continuation, which may be the UI
-                // thread, for 100 ms per retry.
+                // The character's code in lowercase hex is passed along with the framed text
+                // "#P2301616A" plus the character. For example, 'A' gives "41".
+                string w = String.Format("{0:x}", l);
+                int ii = 0;
+                string respuesta;
+
+                // Each character is resent while the reply differs from "#P" followed by that
+                // character, up to 5 retries after the first try.
+                while ((respuesta = await PanTilt.Communicator.SendSyncAsync(new CommunicationData(w, String.Format("#P2301616A{0}", l)))) != "#P" + l.ToString() && ii < 5)
+                {
+                    Console.WriteLine(ResourceStrings.Get(222079780));
+                    // Thread.Sleep blocks whichever thread runs this continuation, which may be the UI
+                    // thread, for 100 ms per retry.
+                    System.Threading.Thread.Sleep(100);
+                    ii++;
+                }
+
+                // A reply that still differs after the last retry raises a notice, and the remaining
+                // characters are not sent. The flag is still cleared below, so later sends are not
+                // left waiting forever.
+                if (respuesta != "#P" + l.ToString())
+                {
+                    OnNotify(ResourceStrings.Get(222079747) + commandText + ResourceStrings.Get(222080207), MessageTypes.Error);
+                    break;
+                }
+
+                Console.WriteLine("Pan Tilt responde con: " + respuesta);
                 System.Threading.Thread.Sleep(100);
-                ii++;
             }
-
-            // Reaching 5 means all retries ran out. A notice is raised and the remaining
-            // characters are not sent. The flag is still cleared below, so later sends are not
-            // left waiting forever.
-            if (ii == 5)
-            {
-                OnNotify(ResourceStrings.Get(222079747) + commandText + ResourceStrings.Get(222080207), MessageTypes.Error);
-                break;
-            }
-
-            Console.WriteLine("Pan Tilt responde con: " + respuesta);
-            System.Threading.Thread.Sleep(100);
         }
-
-        lock (_BlockingLock)
+        catch (Exception e)
         {
-            _Blocking = false;
+            // A send that throws, e.g. when the link drops, ends the command with an error notice.
+            OnNotify(e.Message, MessageTypes.Error);
+        }
+        finally
+        {
+            lock (_BlockingLock)
+            {
+                _Blocking = false;
+            }
         }
 
         Console.WriteLine(ResourceStrings.Get(222080171));

@@ -92,14 +92,25 @@ public sealed partial class RayfinConnectionViewModel : ObservableObject
                         // The baud rate must be set before the port opens, because each rate is
                         // tried on a fresh connection.
                         serial.BaudRate = baudRate;
-                        await ConnectAsync(serial);
+                        // A port that can't be opened or written to is not listed at this rate,
+                        // and is closed again either way.
+                        try
+                        {
+                            await ConnectAsync(serial);
 #pragma warning disable CA1305 // Specify IFormatProvider
-                        await serial.SendAsync(COM.GET_POWER_RAIL_STATUS.Format((byte)PowerRail.Video));
-                        // This gives the camera 100 ms to answer at this rate before the port
-                        // closes. A slower reply is lost, and that rate is not recorded for this
-                        // port.
-                        await Task.Delay(100);
-                        await DisconnectAsync(serial);
+                            await serial.SendAsync(COM.GET_POWER_RAIL_STATUS.Format((byte)PowerRail.Video));
+                            // This gives the camera 100 ms to answer at this rate before the port
+                            // closes. A slower reply is lost, and that rate is not recorded for
+                            // this port.
+                            await Task.Delay(100);
+                        }
+                        catch (Exception)
+                        {
+                        }
+                        finally
+                        {
+                            await DisconnectAsync(serial);
+                        }
 #pragma warning restore CA1305 // Specify IFormatProvider
                     }
                 }

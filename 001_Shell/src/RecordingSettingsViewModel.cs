@@ -176,7 +176,7 @@ public sealed partial class RecordingSettingsViewModel : ObservableObject
     /// </summary>
     private void UpdateFileCamera()
     {
-        var mbitPerSecond = Preset switch { VideoFormat._360p60 => 60, VideoFormat._1080p30 => 20, _ => 5 };
+        var mbitPerSecond = Preset switch { VideoFormat._2160p30 => 60, VideoFormat._1080p30 => 20, _ => 5 };
         var time = TimeSpan.FromSeconds(DiskSpaceRemainingGB * 8000 / mbitPerSecond);
         RecordingTimeRemaining = $"{(int)time.TotalHours}:{time:mm\\:ss}";
     }
@@ -185,7 +185,7 @@ public sealed partial class RecordingSettingsViewModel : ObservableObject
 
     private async void OnFileSizeChanged() => await Communicator.SendAsync($"{nameof(MaxFileSize)}={MaxFileSize}");
 
-    private void OnQuality4K() => SetPreset(VideoFormat._360p60);
+    private void OnQuality4K() => SetPreset(VideoFormat._2160p30);
 
     private void OnQualityHD() => SetPreset(VideoFormat._1080p30);
 

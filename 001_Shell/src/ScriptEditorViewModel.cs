@@ -233,9 +233,10 @@ public sealed partial class ScriptEditorViewModel : ObservableObject
 
 	private async Task SendExecuteScriptCommandAsync()
 	{
-		// A new run is sent only after the camera sends "notify:Script Ended". If that message
-		// never arrives, the run is never sent.
-		await WaitForScriptEndAsync();
+		// While a script runs, a new run is sent only after the camera sends "notify:Script
+		// Ended". If that message never arrives, the run is never sent.
+		if(IsScriptRunning)
+			await WaitForScriptEndAsync();
 
 		IsScriptRunning = true;
 
@@ -404,11 +405,14 @@ public sealed partial class ScriptEditorViewModel : ObservableObject
 	{
 		string payload;
 
-		// A found label takes priority; next comes a filename parsed from Script; otherwise the
-		// stored start script name is used.
+		// Unchecked sends no start script. Else a found label takes priority; next comes a
+		// filename parsed from Script; otherwise the stored start script name is used.
 		var label = Script.MatchLabel("");
 
-		if(label != null)
+		if(!v)
+			payload = "ExecuteScript:";
+
+		else if(label != null)
 			payload = "ExecuteScript:" + ExecuteOnStartScript + ":" + label;
 
 		else if(Script.TryParseFilename(out var filename))

@@ -94,6 +94,8 @@ public sealed partial class SerialDeviceViewModel : ObservableObject
     private async void BaudRateChanged()
     {
         Console.WriteLine(SoldeNiaRayfinControl.Resources.Resources.BaudRateChangedCmd + Device);
+        // Sends the new rate for this port, e.g. "Baud? 2 9600\r", as the device and standard go.
+        _commun?.SendAsync($"{nameof(Baud)}? {_port} {Baud}\r");
         // For the device-status and application-status devices, a reboot command is sent before
         // the device query.
         if (Device == SoldeNiaRayfinControl.Resources.Resources.DeviceStatusCmd || Device == SoldeNiaRayfinControl.Resources.Resources.ApplicationStatusCmd)

@@ -6,6 +6,7 @@ namespace SoldeNiaTools.Enums
         _360p60 = 1,
         _480p30,
         _1080p30,
+        _2160p30,
     }
 
     public enum LensType

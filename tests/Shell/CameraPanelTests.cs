@@ -43,6 +43,10 @@ public sealed class CameraPanelTests : LinkedPanels
         Assert.False(_vm.CanRecord);
         await ReplyAsync(() => _vm.IsRecording == true && recording.Count == 1, "IsRecording=True");
         Assert.True(recording[0]);
+        // The 4K preset, not the 360p one, makes recording wait for bursting to be off.
+        await ReplyAsync(() => _vm.Preset == SoldeNiaTools.Enums.VideoFormat._360p60, "Preset=_360p60");
+        Assert.True(_vm.CanRecord);
+        await ReplyAsync(() => _vm.Is4K && !_vm.CanRecord, "Preset=_2160p30");
         _vm.ToggleBurstStillCmd.Execute(null);
         _vm.ZoomLevel = 12;
         _vm.ZoomCmd.Execute(null);

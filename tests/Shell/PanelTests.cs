@@ -154,6 +154,15 @@ public sealed class PanelTests : LinkedPanels
         Until(() => notice != null);
         Assert.Equal(MessageTypes.Error, notice.MessageType);
         Assert.Null(_cam.Next(400));
+
+        // Echoed right on the last try, the character counts and the next one goes.
+        var wrong = 5;
+        notice = null;
+        _cam.Reply = Answering(() => wrong-- > 0);
+        vm.StopPanCmd.Execute(null);
+        ExpectHead("SSSSSSP");
+        Assert.Null(_cam.Next(400));
+        Assert.Null(notice);
     }
 
     [Fact]
@@ -169,7 +178,7 @@ public sealed class PanelTests : LinkedPanels
         Expect("Preset=_1080p30");
         Assert.Equal("10:00:00", vm.RecordingTimeRemaining);
         vm.Quality4KCmd.Execute(null);
-        Expect("Preset=_360p60");
+        Expect("Preset=_2160p30");
         Assert.Equal("3:20:00", vm.RecordingTimeRemaining);
 
         vm.VideoEncoderCmd.Execute("h265");
@@ -239,8 +248,9 @@ public sealed class PanelTests : LinkedPanels
 
         // A status device is rebooted first and gets the GPIO config a second later.
         aux0.Device = SoldeNiaRayfinControl.Resources.Resources.DeviceStatusCmd;
+        aux0.Baud = 9600;
         aux0.BaudRateChangedCmd.Execute(null);
-        Expect("RebootDevice", "Device? 0 DeviceStatus", "Rs232GPIOConfig");
+        Expect("Baud? 0 9600", "RebootDevice", "Device? 0 DeviceStatus", "Rs232GPIOConfig");
     }
 
     [Fact]

@@ -55,6 +55,8 @@ public sealed class SettingsPanelTests : LinkedPanels
             "set_jpeg_resolution 1920x1080", "set_raw_resolution 4000x3000", "set_burst_rate 3", "set_jpeg_quality 90",
             "set_max_files 500", "set_resolutions Raw");
         Assert.False(vm.ShowJpgResolutions);
+        vm.ImageFormat = vm.ImageFormats[0];
+        Assert.Equal("Raw", vm.ImageFormat);
 
         // Rate 0 keeps start and stop disabled, and 1000 files the up step; the camera's rate enables them.
         vm.StartBurstCmd.Execute(null);
@@ -149,6 +151,9 @@ public sealed class SettingsPanelTests : LinkedPanels
         var vm = Joined(new EventLogViewModel(_link, null, null, null));
         await ConnectAsync();
         Expect("PTname?", "PTdir?");
+        vm.EventTitle = "Start";
+        vm.LogEvent.Execute(null);
+        Expect("Event=StartWhat_Happened%3A%20");
         vm.ProjectName = "Reef 4";
         vm.SetProjectNameCmd.Execute(null);
         vm.ProjectDirectory = @"/\ survey";
@@ -179,16 +184,22 @@ public sealed class SettingsPanelTests : LinkedPanels
         Expect("/Device/{RayProductName}/Media/Operation.auto_focus");
         await ReplyAsync(() => vm.IsFocused, "AutoFocusState=Completed");
 
-        // A new auto focus clears the state, so the same answer counts again.
+        // A new auto focus clears the state, so the same answer counts again; manual focus counts too.
         vm.AutoFocusCmd.Execute("center");
         Assert.False(vm.IsFocused);
         Expect("/Device/{RayProductName}/Media/Operation.auto_focus=center");
-        await ReplyAsync(() => vm.IsFocused, "AutoFocusState=Completed");
-
         vm.ToggleFocusCmd.Execute(true);
+        Assert.True(vm.IsFocused);
+        await ReplyAsync(() => vm.AutoFocusState == "Completed", "AutoFocusState=Completed");
+
+        // Near and far step the distance from its maximum, 15.
+        vm.FocusNearCmd.Execute(null);
+        vm.FocusFarCmd.Execute(null);
         vm.ToggleFocusCmd.Execute(false);
-        Expect("/Device/{RayProductName}/Media/Operation.focus_mode=manual", "/Device/{RayProductName}/Media/Operation.focus_mode=auto");
+        Expect("/Device/{RayProductName}/Media/Operation.focus_mode=manual", "/Device/{RayProductName}/Media/Operation.trans_zoom=14.9",
+            "/Device/{RayProductName}/Media/Operation.trans_zoom=15", "/Device/{RayProductName}/Media/Operation.focus_mode=auto");
         Assert.False(vm.IsManualFocus);
+        Assert.True(vm.IsFocused);
     }
 
     [Fact]

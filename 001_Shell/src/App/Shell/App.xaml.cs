@@ -87,10 +87,11 @@ namespace App.Shell
                 SetPrimaryConfig(lcd[ResourceStrings.agp(222101014)]);
                 RomVersion = lcd[ResourceStrings.agp(222101477)];
             }
-            // The window is brought forward only after base startup has run.
+            // The start window is created after this override returns, so it is brought forward
+            // once the dispatcher is idle.
             base.OnStartup(e);
             
-            BringToFront(System.Diagnostics.Process.GetCurrentProcess());
+            Dispatcher.BeginInvoke(new Action(() => BringToFront(System.Diagnostics.Process.GetCurrentProcess())), DispatcherPriority.ApplicationIdle);
         }
 
         /// <summary>
@@ -108,7 +109,7 @@ namespace App.Shell
         /// </summary>
         private void OnApplicationStartup(object sender, StartupEventArgs e)
         {
-            ServiceLocator.SetLocatorProvider(() => ServiceLocator.Current);
+            ServiceLocator.SetLocatorProvider(() => SimpleIoc.Default);
             SubCXDoc settingsDocument = new SubCXDoc(ResourceStrings.agp(222101460), false);
             // The factory always returns the one document created above, so every resolve shares
             // it.

@@ -584,9 +584,8 @@ namespace App.Shell
         /// </summary>
         private async void OnIpStreamToggled(object sender, bool? enabled) {
             if (enabled == true) {
-                // If the text does not parse, address stays null, and that null is what gets
-                // registered.
-                IPAddress.TryParse(EthernetVM.IPAddress, out var address);
+                // Text that does not parse as an address is not streamed from.
+                if (!IPAddress.TryParse(EthernetVM.IPAddress, out var address)) return;
 
                 // The old registration is removed first so that the new factory replaces it rather
                 // than colliding with it.
@@ -614,10 +613,10 @@ namespace App.Shell
         }
 
         /// <summary>
-        /// The handler is wrapped in a new lambda before being passed to RayfinVM.
+        /// The handler is passed to RayfinVM as it is, so detaching it removes what attaching added.
         /// </summary>
-        private void AttachRayfinHandler(EventHandler<string> handler) => RayfinVM.ats((sender, e) => handler(sender, e));
+        private void AttachRayfinHandler(EventHandler<string> handler) => RayfinVM.ats(handler);
 
-        private void DetachRayfinHandler(EventHandler<string> handler) => RayfinVM.atu((sender, e) => handler(sender, e));
+        private void DetachRayfinHandler(EventHandler<string> handler) => RayfinVM.atu(handler);
     }
 }

@@ -33,14 +33,13 @@ namespace App.Shell
 
         private void OnViewInitialized(object sender, EventArgs e)
         {
+            // The dispatcher is fetched before subscribing, so an event raised at once finds it.
+            dispatcher = SimpleIoc.Default.GetInstance<IDispatcher>();
+
             // MainViewModel must exist in application resources by the time this view initializes.
             MainViewModel mainViewModel = Application.Current.Resources[ResourceStrings.agp(222089460)] as MainViewModel;
             mainViewModel.RayfinVM.ats(new EventHandler(OnPulseRequested));
             mainViewModel.RayfinVM.ats(new EventHandler<bool?>(OnResultReceived));
-
-            // The dispatcher is fetched after subscribing, so an event raised in between would
-            // find it null.
-            dispatcher = SimpleIoc.Default.GetInstance<IDispatcher>();
         }
 
         /// <summary>
